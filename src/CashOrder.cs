@@ -415,6 +415,7 @@ namespace QuaneRen.MP2003.Documents.Domain
                 if (ParentDocument != null) throw new DocumentException(CultureStrings.ParentDocSetInvalidCall);
 
                 parentDoc = value;
+                localDoc.PARENTDOCID = parentDoc.DocID;
                 SetHeaderValue(DocumentHeaderKey.ParentDocID, parentDoc.DocID);
                 SetHeaderValue(DocumentHeaderKey.ParentDocNumber, parentDoc.DocNumber);
                 SetHeaderValue(DocumentHeaderKey.ParentDocType, (int)parentDoc.DocType);

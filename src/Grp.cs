@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using QuaneRen.MP2003.Globals;
+using QuaneRen.Globals;
 using Log = QuaneRen.Globals.Log;
 using QuaneRen.MP2003.Documents.Gateways;
 using QuaneRen.MP2003.Documents.Services;

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 
 namespace QuaneRen.MP2003.Documents.Domain {
+    using Globals = QuaneRen.Globals;
+    using QuaneRen.MP2003.Globals;
 
     /// <summary>Пачка</summary>
     public class Pack : Services.SessionContextObject {

@@ -56,8 +56,8 @@ namespace QuaneRen.MP2003.Documents.Domain
             try {
                 return new Permissions(user, session);
             } catch(Exception e) {
-                Globals.Log.Write(e,
-                    Globals.MPLogInfoHolder.GetLogInfo(Globals.LogEventCodes.DocManager.ObjectGetError, session.CurUser.UserID));
+                QuaneRen.Globals.Log.Write(e,
+                    QuaneRen.Globals.MPLogInfoHolder.GetLogInfo(QuaneRen.Globals.LogEventCodes.DocManager.ObjectGetError, session.CurUser.UserID));
                 throw;
             }
         }

@@ -616,14 +616,14 @@ namespace QuaneRen.MP2003.Documents.Domain
 		}
 
 		/// <summary>
-		/// Deletes task from the database, does not ensure the task document.
+		/// Deletes the task by deleting its task document, which is loaded first when needed.
 		/// </summary>
 		public void Delete()
 		{
 			try
 			{
 				// Delete task document.
-				this.taskDocument.Delete();
+				this.TaskDocument.Delete();
 			}
 			catch(NotFoundException exc)
 			{
@@ -657,11 +657,11 @@ namespace QuaneRen.MP2003.Documents.Domain
 				// Deleting a task needs the TaskDelete right for the parent's firm and document
 				// type.
 				PermissionObject docTypePermission =
-					DocumentHelper.ConvertToPermissionObject(taskDocument.ParentDocument.DocType);
+					DocumentHelper.ConvertToPermissionObject(TaskDocument.ParentDocument.DocType);
 				Session.DemandPermission(
-					taskDocument.ParentDocument.Firm, docTypePermission, Permission.TaskDelete);
+					TaskDocument.ParentDocument.Firm, docTypePermission, Permission.TaskDelete);
 				// Mark task document deleted.
-				this.taskDocument.MarkDeleted();
+				this.TaskDocument.MarkDeleted();
 			}
 			catch(NotFoundException exc)
 			{

@@ -1,0 +1,90 @@
+using System;
+
+using QuaneRen.Globals;
+using QuaneRen.MP2003.Globals;
+using QuaneRen.MP2003.Documents.Gateways;
+using QuaneRen.MP2003.Documents.Services;
+
+namespace QuaneRen.MP2003.Documents.Domain
+{
+    /// <summary>
+    /// Discarding certificate: goods written off a warehouse.
+    /// </summary>
+    public class DiscardingCertificate : GoodDocument
+    {
+        #region constructor
+
+        /// <summary>
+        /// Builds the document from its data set. A data set of another document type is
+        /// rejected. The items are set only when the data set holds them; otherwise they are
+        /// loaded on first use.
+        /// </summary>
+        internal DiscardingCertificate(DocumentDataSet inputDataSet, bool itemsLoaded, Session session)
+            : base(inputDataSet, true, session)
+        {
+            if (DocType != DocumentType.DiscardingCertificate)
+                throw new DocumentException(String.Format(CultureStrings.CreateDiscardingCertificate, DocType));
+
+            if (itemsLoaded) SetDocumentItems(inputDataSet);
+
+            // A document built from its data is not changed by the user.
+            ClearChanged();
+        }
+
+        #endregion constructor
+
+        #region static
+
+        /// <summary>
+        /// Loads the document by its id. No permission is demanded here.
+        /// </summary>
+        public static DiscardingCertificate Load(int docID, bool loadItems, Session session)
+        {
+            // Checked before the try block, because the handlers below log the session's user.
+            if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
+
+            try
+            {
+                DocumentDataSet localDataSet = GoodDocument.LoadDocumentData(docID, loadItems, session);
+                return new DiscardingCertificate(localDataSet, loadItems, session);
+            }
+            catch (NotFoundException e)
+            {
+                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
+                throw;
+            }
+            catch (PermissionException e)
+            {
+                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
+                throw;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
+                throw;
+            }
+        }
+
+        #endregion static
+
+        #region properties
+
+        /// <summary>
+        /// True only when the IsUseVAT header holds "1"; a missing header means no VAT.
+        /// </summary>
+        internal override bool UseVAT
+        {
+            get { return GoodDocumentHeader.UseVAT(localDocHeader, DocID); }
+        }
+
+        /// <summary>
+        /// The warehouse of the WAREHOUSE header, or null when that header is missing or empty.
+        /// </summary>
+        public override Warehouse PrimaryWarehouse
+        {
+            get { return GoodDocumentHeader.LoadPrimaryWarehouse(localDocHeader, DocID, Session); }
+        }
+
+        #endregion properties
+    }
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using QuaneRen.Globals;
+using QuaneRen.MP2003.Documents.Gateways;
+using QuaneRen.MP2003.Documents.Services;
+using Log = QuaneRen.Globals.Log;
+
+namespace QuaneRen.MP2003.Documents.Domain
+{
+    /// <summary>
+    /// A firm (row of FIRM): owner of sales areas and of the document number prefix.
+    /// Read-only reference data.
+    /// </summary>
+    public class Firm : SessionContextObject
+    {
+        #region Fields
+
+        private int firmID;
+        private string firmName;
+        private string docPrefix;
+        private bool isDeleted;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Builds the firm from its FIRM row.
+        /// </summary>
+        private Firm(DataRow row, Session session) : base(session)
+        {
+            firmID = Convert.ToInt32(row["FIRMID"]);
+            firmName = GetString(row, "FIRMNAME");
+            docPrefix = GetString(row, "DOCPREFIX");
+            isDeleted = Convert.ToInt32(row["DELFLAG"]) != 0;
+        }
+
+        #endregion
+
+        #region Load
+
+        /// <summary>
+        /// Loads a firm by ID. A firm marked deleted loads too (see <see cref="IsDeleted"/>).
+        /// </summary>
+        /// <param name="firmID">ID of the firm.</param>
+        /// <param name="session">User session.</param>
+        /// <exception cref="NotFoundException">There is no such firm.</exception>
+        public static Firm Load(int firmID, Session session)
+        {
+            try
+            {
+                if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
+
+                ReferenceGateway gateway = new ReferenceGateway(session.DataProvider);
+                DataRow row = gateway.LoadFirm(firmID);
+                if (row == null)
+                    throw new NotFoundException(String.Format(CultureStrings.FirmNotFound, firmID));
+                return new Firm(row, session);
+            }
+            catch (NotFoundException e)
+            {
+                Log.Write(e, Log.MessageType.Error,
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
+                throw;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e,
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Loads the firm's sales areas that are not marked deleted, ordered by ID.
+        /// </summary>
+        public SArea[] LoadAliveSArea()
+        {
+            try
+            {
+                ReferenceGateway gateway = new ReferenceGateway(Session.DataProvider);
+                int[] sareaIDs = gateway.LoadAliveFirmSAreaIDs(FirmID);
+                List<SArea> result = new List<SArea>();
+                foreach (int sareaID in sareaIDs)
+                    result.Add(SArea.Load(sareaID, Session));
+                return result.ToArray();
+            }
+            catch (NotFoundException e)
+            {
+                Log.Write(e, Log.MessageType.Error,
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(Session)));
+                throw;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e,
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(Session)));
+                throw;
+            }
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// ID of the firm.
+        /// </summary>
+        public int FirmID
+        {
+            get { return firmID; }
+        }
+
+        /// <summary>
+        /// Name of the firm.
+        /// </summary>
+        public string FirmName
+        {
+            get { return firmName; }
+        }
+
+        /// <summary>
+        /// Prefix put before the number of the firm's documents ("" when none).
+        /// </summary>
+        public string DocPrefix
+        {
+            get { return docPrefix; }
+        }
+
+        /// <summary>
+        /// True when the firm is marked deleted.
+        /// </summary>
+        public bool IsDeleted
+        {
+            get { return isDeleted; }
+        }
+
+        #endregion
+
+        #region Helpers
+
+        private static string GetString(DataRow row, string column)
+        {
+            return row.IsNull(column) ? "" : Convert.ToString(row[column]);
+        }
+
+        private static int CurUserID(Session session)
+        {
+            if (session == null || session.CurUser == null) return 0;
+            return session.CurUser.UserID;
+        }
+
+        #endregion
+    }
+}

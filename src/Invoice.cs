@@ -1,0 +1,215 @@
+using System;
+
+using QuaneRen.Globals;
+using QuaneRen.MP2003.Globals;
+using QuaneRen.MP2003.Documents.Gateways;
+using QuaneRen.MP2003.Documents.Services;
+using QuaneRen.Globals.Units;
+
+namespace QuaneRen.MP2003.Documents.Domain
+{
+    /// <summary>
+    /// Supplier invoice: goods received from a supplier. A completed invoice can be paid
+    /// by one derived cash-out order.
+    /// </summary>
+    public class Invoice : GoodDocument
+    {
+        #region constructor
+
+        /// <summary>
+        /// Builds the document from its data set. A data set of another document type is
+        /// rejected. The items are set only when the data set holds them; otherwise they are
+        /// loaded on first use.
+        /// </summary>
+        internal Invoice(DocumentDataSet inputDataSet, bool itemsLoaded, Session session)
+            : base(inputDataSet, true, session)
+        {
+            if (DocType != DocumentType.Invoice)
+                throw new DocumentException(String.Format(CultureStrings.CreateInvoice, DocType));
+
+            if (itemsLoaded) SetDocumentItems(inputDataSet);
+
+            // A document built from its data is not changed by the user.
+            ClearChanged();
+        }
+
+        #endregion constructor
+
+        #region static
+
+        /// <summary>
+        /// Loads the document by its id. No permission is demanded here.
+        /// </summary>
+        public static Invoice Load(int docID, bool loadItems, Session session)
+        {
+            // Checked before the try block, because the handlers below log the session's user.
+            if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
+
+            try
+            {
+                DocumentDataSet localDataSet = GoodDocument.LoadDocumentData(docID, loadItems, session);
+                return new Invoice(localDataSet, loadItems, session);
+            }
+            catch (NotFoundException e)
+            {
+                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
+                throw;
+            }
+            catch (PermissionException e)
+            {
+                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
+                throw;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
+                throw;
+            }
+        }
+
+        #endregion static
+
+        #region methods
+
+        /// <summary>
+        /// The cash-out order derived from this invoice, or null when there is none.
+        /// </summary>
+        public CashOutOrder FindCashOutOrder()
+        {
+            return (CashOutOrder)DomainDocumentHelper.FindChildDocument(this, DocumentType.CashOutOrder, false, Session);
+        }
+
+        #endregion methods
+
+        #region properties
+
+        /// <summary>
+        /// True only when the IsUseVAT header holds "1"; a missing header means no VAT.
+        /// </summary>
+        internal override bool UseVAT
+        {
+            get { return GoodDocumentHeader.UseVAT(localDocHeader, DocID); }
+        }
+
+        /// <summary>
+        /// The warehouse of the WAREHOUSE header, or null when that header is missing or empty.
+        /// </summary>
+        public override Warehouse PrimaryWarehouse
+        {
+            get { return GoodDocumentHeader.LoadPrimaryWarehouse(localDocHeader, DocID, Session); }
+        }
+
+        /// <summary>
+        /// The supplier of the CompanyID header, or null when that header is missing or empty.
+        /// It is loaded on each read.
+        /// </summary>
+        public Company Supplier
+        {
+            get
+            {
+                try
+                {
+                    string companyID = GoodDocumentHeader.GetValue(localDocHeader, DocID, DocumentHeaderKey.CompanyID);
+                    if (companyID.Length == 0) return null;
+                    return Company.Load(Convert.ToInt32(companyID), Session);
+                }
+                catch (Exception e)
+                {
+                    Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, Session.CurUser.UserID));
+                    throw;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The currency of the DocCurrencyName header; when that header is missing or empty, the
+        /// currency of the environment settings.
+        /// </summary>
+        public string DocCurrencyName
+        {
+            get
+            {
+                try
+                {
+                    string currencyName = GoodDocumentHeader.GetValue(localDocHeader, DocID, DocumentHeaderKey.DocCurrencyName);
+                    if (currencyName.Length == 0) return Session.EnviromentSettings.CurrencyName;
+                    return currencyName;
+                }
+                catch (Exception e)
+                {
+                    Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, Session.CurUser.UserID));
+                    throw;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The total with VAT of the SumTotalVAT header (kept by RecalculateSum); 0 when that
+        /// header is missing or empty.
+        /// </summary>
+        public Money SumTotalVAT
+        {
+            get
+            {
+                try
+                {
+                    string sum = GoodDocumentHeader.GetValue(localDocHeader, DocID, DocumentHeaderKey.SumTotalVAT);
+                    if (sum.Length == 0) return new Money(0);
+                    // Read back the way CashOrder reads it: the text SetHeaderValue wrote.
+                    return new Money(Convert.ToDecimal(sum));
+                }
+                catch (Exception e)
+                {
+                    Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, Session.CurUser.UserID));
+                    throw;
+                }
+            }
+        }
+
+        #endregion properties
+    }
+
+    /// <summary>
+    /// Header reads shared by the goods documents (kept here, as the goods document files hold one
+    /// class each). Unlike Document.GetHeaderStringValue, a missing header row reads as an empty
+    /// value, so data stored without these fields still works.
+    /// </summary>
+    internal static class GoodDocumentHeader
+    {
+        /// <summary>
+        /// The trimmed value of the header, or "" when its row is missing or its value is null.
+        /// </summary>
+        internal static string GetValue(DocumentDataSet.LOCALDOCHEADERDataTable header, int docID, DocumentHeaderKey key)
+        {
+            DocumentDataSet.LOCALDOCHEADERRow row = header.FindByDOCIDFIELDKEY(docID, (int)key);
+            if (row == null || row.IsFIELDVALUENull()) return "";
+            return row.FIELDVALUE.Trim();
+        }
+
+        /// <summary>
+        /// True only when the IsUseVAT header holds "1".
+        /// </summary>
+        internal static bool UseVAT(DocumentDataSet.LOCALDOCHEADERDataTable header, int docID)
+        {
+            return GetValue(header, docID, DocumentHeaderKey.IsUseVAT) == "1";
+        }
+
+        /// <summary>
+        /// The warehouse of the WAREHOUSE header, or null when that header is missing or empty.
+        /// </summary>
+        internal static Warehouse LoadPrimaryWarehouse(DocumentDataSet.LOCALDOCHEADERDataTable header, int docID, Session session)
+        {
+            try
+            {
+                string warehouseID = GetValue(header, docID, DocumentHeaderKey.WAREHOUSE);
+                if (warehouseID.Length == 0) return null;
+                return Warehouse.Load(Convert.ToInt32(warehouseID), session);
+            }
+            catch (Exception e)
+            {
+                Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, session.CurUser.UserID));
+                throw;
+            }
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Data;
+using QuaneRen.Globals;
+using QuaneRen.MP2003.Globals;
+using QuaneRen.MP2003.Documents.Gateways;
+using QuaneRen.MP2003.Documents.Services;
+using Log = QuaneRen.Globals.Log;
+
+namespace QuaneRen.MP2003.Documents.Domain
+{
+    /// <summary>
+    /// A unit of measure (row of UNIT). Read-only reference data.
+    /// </summary>
+    public class Unit : SessionContextObject
+    {
+        #region Fields
+
+        private static object guard = new object();
+        private static Unit unknownUnit = null;
+
+        private int unitID;
+        private string unitName;
+
+        #endregion
+
+        #region Constructors
+
+        /// <summary>
+        /// Builds a unit from its UNIT row.
+        /// </summary>
+        private Unit(DataRow row, Session session) : base(session)
+        {
+            unitID = Convert.ToInt32(row["UNITID"]);
+            unitName = row.IsNull("UNITNAME") ? "" : Convert.ToString(row["UNITNAME"]);
+        }
+
+        /// <summary>
+        /// Builds a unit in memory.
+        /// </summary>
+        private Unit(int unitID, string unitName, Session session) : base(session)
+        {
+            this.unitID = unitID;
+            this.unitName = unitName;
+        }
+
+        #endregion
+
+        #region Load
+
+        /// <summary>
+        /// Loads a unit by ID.
+        /// </summary>
+        /// <param name="unitID">ID of the unit.</param>
+        /// <param name="session">User session.</param>
+        /// <exception cref="NotFoundException">There is no such unit.</exception>
+        public static Unit Load(int unitID, Session session)
+        {
+            try
+            {
+                if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
+
+                ReferenceGateway gateway = new ReferenceGateway(session.DataProvider);
+                DataRow row = gateway.LoadUnit(unitID);
+                if (row == null)
+                    throw new NotFoundException(String.Format(CultureStrings.UnitNotFound, unitID));
+                return new Unit(row, session);
+            }
+            catch (NotFoundException e)
+            {
+                Log.Write(e, Log.MessageType.Error,
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
+                throw;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e,
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// The unit of the unknown pack: ID DocumentHelper.UnknownID, empty name, no database row.
+        /// </summary>
+        /// <param name="session">Session kept by the shared object.</param>
+        /// <remarks>Built once and shared by every caller, like Pack.CreateUnknownPack: the
+        /// session of the first call is the one kept.</remarks>
+        public static Unit CreateUnknownUnit(Session session)
+        {
+            lock (guard)
+            {
+                if (unknownUnit == null)
+                    unknownUnit = new Unit(DocumentHelper.UnknownID, "", session);
+                return unknownUnit;
+            }
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// ID of the unit.
+        /// </summary>
+        public int UnitID
+        {
+            get { return unitID; }
+        }
+
+        /// <summary>
+        /// Name of the unit.
+        /// </summary>
+        public string UnitName
+        {
+            get { return unitName; }
+        }
+
+        #endregion
+
+        private static int CurUserID(Session session)
+        {
+            if (session == null || session.CurUser == null) return 0;
+            return session.CurUser.UserID;
+        }
+    }
+}
