@@ -57,7 +57,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         {
             barcID = Convert.ToInt32(row["BARCID"]);
             barcType = (BarcodeType)Convert.ToInt32(row["BARCTYPE"]);
-            barcMask = row.IsNull("BARCMASK") ? "" : Convert.ToString(row["BARCMASK"]);
+            barcMask = ReferenceHelper.GetString(row, "BARCMASK");
         }
 
         #endregion
@@ -84,13 +84,13 @@ namespace QuaneRen.MP2003.Documents.Domain
             catch (PermissionException e)
             {
                 Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, ReferenceHelper.CurUserID(session)));
                 throw;
             }
             catch (Exception e)
             {
                 Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, ReferenceHelper.CurUserID(session)));
                 throw;
             }
         }
@@ -116,13 +116,13 @@ namespace QuaneRen.MP2003.Documents.Domain
             catch (PermissionException e)
             {
                 Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, ReferenceHelper.CurUserID(session)));
                 throw;
             }
             catch (Exception e)
             {
                 Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, ReferenceHelper.CurUserID(session)));
                 throw;
             }
         }
@@ -154,13 +154,13 @@ namespace QuaneRen.MP2003.Documents.Domain
             catch (PermissionException e)
             {
                 Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, ReferenceHelper.CurUserID(session)));
                 throw;
             }
             catch (Exception e)
             {
                 Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, ReferenceHelper.CurUserID(session)));
                 throw;
             }
         }
@@ -297,11 +297,5 @@ namespace QuaneRen.MP2003.Documents.Domain
         }
 
         #endregion
-
-        private static int CurUserID(Session session)
-        {
-            if (session == null || session.CurUser == null) return 0;
-            return session.CurUser.UserID;
-        }
     }
 }

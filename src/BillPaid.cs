@@ -40,29 +40,8 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// </summary>
         public static BillPaid Load(int docID, bool loadItems, Session session)
         {
-            // Checked before the try block, because the handlers below log the session's user.
-            if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
-
-            try
-            {
-                DocumentDataSet localDataSet = GoodDocument.LoadDocumentData(docID, loadItems, session);
-                return new BillPaid(localDataSet, loadItems, session);
-            }
-            catch (NotFoundException e)
-            {
-                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
-                throw;
-            }
-            catch (PermissionException e)
-            {
-                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
-                throw;
-            }
-            catch (Exception e)
-            {
-                Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
-                throw;
-            }
+            return GoodDocumentHelper.Load(session,
+                delegate { return new BillPaid(LoadDocumentData(docID, loadItems, session), loadItems, session); });
         }
 
         #endregion static
@@ -74,7 +53,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// </summary>
         internal override bool UseVAT
         {
-            get { return GoodDocumentHeader.UseVAT(localDocHeader, DocID); }
+            get { return GoodDocumentHelper.UseVAT(localDocHeader, DocID); }
         }
 
         /// <summary>
@@ -82,7 +61,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// </summary>
         public override Warehouse PrimaryWarehouse
         {
-            get { return GoodDocumentHeader.LoadPrimaryWarehouse(localDocHeader, DocID, Session); }
+            get { return GoodDocumentHelper.LoadPrimaryWarehouse(localDocHeader, DocID, Session); }
         }
 
         #endregion properties

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using QuaneRen.Globals;
-using QuaneRen.MP2003.Documents.Gateways;
 using QuaneRen.MP2003.Documents.Services;
-using Log = QuaneRen.Globals.Log;
 
 namespace QuaneRen.MP2003.Documents.Domain
 {
@@ -30,9 +28,9 @@ namespace QuaneRen.MP2003.Documents.Domain
         private Company(DataRow row, Session session) : base(session)
         {
             companyID = Convert.ToInt32(row["COMPANYID"]);
-            companyName = GetString(row, "COMPANYNAME");
-            taxIdentNum = GetString(row, "TAXIDENTNUM");
-            registryNum = GetString(row, "REGISTRYNUM");
+            companyName = ReferenceHelper.GetString(row, "COMPANYNAME");
+            taxIdentNum = ReferenceHelper.GetString(row, "TAXIDENTNUM");
+            registryNum = ReferenceHelper.GetString(row, "REGISTRYNUM");
             isDeleted = Convert.ToInt32(row["DELFLAG"]) != 0;
         }
 
@@ -48,28 +46,8 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// <exception cref="NotFoundException">There is no such company.</exception>
         public static Company Load(int companyID, Session session)
         {
-            try
-            {
-                if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
-
-                ReferenceGateway gateway = new ReferenceGateway(session.DataProvider);
-                DataRow row = gateway.LoadCompany(companyID);
-                if (row == null)
-                    throw new NotFoundException(String.Format(CultureStrings.CompanyNotFound, companyID));
-                return new Company(row, session);
-            }
-            catch (NotFoundException e)
-            {
-                Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
-                throw;
-            }
-            catch (Exception e)
-            {
-                Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
-                throw;
-            }
+            return ReferenceHelper.Load(companyID, session, gateway => gateway.LoadCompany(companyID),
+                id => String.Format(CultureStrings.CompanyNotFound, id), row => new Company(row, session));
         }
 
         #endregion
@@ -114,21 +92,6 @@ namespace QuaneRen.MP2003.Documents.Domain
         public bool IsDeleted
         {
             get { return isDeleted; }
-        }
-
-        #endregion
-
-        #region Helpers
-
-        private static string GetString(DataRow row, string column)
-        {
-            return row.IsNull(column) ? "" : Convert.ToString(row[column]);
-        }
-
-        private static int CurUserID(Session session)
-        {
-            if (session == null || session.CurUser == null) return 0;
-            return session.CurUser.UserID;
         }
 
         #endregion

@@ -49,13 +49,13 @@ namespace QuaneRen.MP2003.Documents.Domain
             catch (PermissionException e)
             {
                 Log.Write(e, Log.MessageType.Warning,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.AccessDenied, CurUserID()));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.AccessDenied, ReferenceHelper.CurUserID(document.Session)));
                 throw;
             }
             catch (Exception e)
             {
                 Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectActionFailed, CurUserID()));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectActionFailed, ReferenceHelper.CurUserID(document.Session)));
                 throw;
             }
         }
@@ -121,14 +121,5 @@ namespace QuaneRen.MP2003.Documents.Domain
         }
 
         #endregion
-
-        /// <summary>
-        /// User of the document's session for the log, 0 when there is none.
-        /// </summary>
-        private int CurUserID()
-        {
-            if (document.Session == null || document.Session.CurUser == null) return 0;
-            return document.Session.CurUser.UserID;
-        }
     }
 }

@@ -31,8 +31,8 @@ namespace QuaneRen.MP2003.Documents.Domain
         private Firm(DataRow row, Session session) : base(session)
         {
             firmID = Convert.ToInt32(row["FIRMID"]);
-            firmName = GetString(row, "FIRMNAME");
-            docPrefix = GetString(row, "DOCPREFIX");
+            firmName = ReferenceHelper.GetString(row, "FIRMNAME");
+            docPrefix = ReferenceHelper.GetString(row, "DOCPREFIX");
             isDeleted = Convert.ToInt32(row["DELFLAG"]) != 0;
         }
 
@@ -48,28 +48,8 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// <exception cref="NotFoundException">There is no such firm.</exception>
         public static Firm Load(int firmID, Session session)
         {
-            try
-            {
-                if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
-
-                ReferenceGateway gateway = new ReferenceGateway(session.DataProvider);
-                DataRow row = gateway.LoadFirm(firmID);
-                if (row == null)
-                    throw new NotFoundException(String.Format(CultureStrings.FirmNotFound, firmID));
-                return new Firm(row, session);
-            }
-            catch (NotFoundException e)
-            {
-                Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
-                throw;
-            }
-            catch (Exception e)
-            {
-                Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
-                throw;
-            }
+            return ReferenceHelper.Load(firmID, session, gateway => gateway.LoadFirm(firmID),
+                id => String.Format(CultureStrings.FirmNotFound, id), row => new Firm(row, session));
         }
 
         /// <summary>
@@ -89,13 +69,13 @@ namespace QuaneRen.MP2003.Documents.Domain
             catch (NotFoundException e)
             {
                 Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(Session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, ReferenceHelper.CurUserID(Session)));
                 throw;
             }
             catch (Exception e)
             {
                 Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(Session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, ReferenceHelper.CurUserID(Session)));
                 throw;
             }
         }
@@ -134,21 +114,6 @@ namespace QuaneRen.MP2003.Documents.Domain
         public bool IsDeleted
         {
             get { return isDeleted; }
-        }
-
-        #endregion
-
-        #region Helpers
-
-        private static string GetString(DataRow row, string column)
-        {
-            return row.IsNull(column) ? "" : Convert.ToString(row[column]);
-        }
-
-        private static int CurUserID(Session session)
-        {
-            if (session == null || session.CurUser == null) return 0;
-            return session.CurUser.UserID;
         }
 
         #endregion

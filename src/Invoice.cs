@@ -42,29 +42,8 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// </summary>
         public static Invoice Load(int docID, bool loadItems, Session session)
         {
-            // Checked before the try block, because the handlers below log the session's user.
-            if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
-
-            try
-            {
-                DocumentDataSet localDataSet = GoodDocument.LoadDocumentData(docID, loadItems, session);
-                return new Invoice(localDataSet, loadItems, session);
-            }
-            catch (NotFoundException e)
-            {
-                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
-                throw;
-            }
-            catch (PermissionException e)
-            {
-                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
-                throw;
-            }
-            catch (Exception e)
-            {
-                Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
-                throw;
-            }
+            return GoodDocumentHelper.Load(session,
+                delegate { return new Invoice(LoadDocumentData(docID, loadItems, session), loadItems, session); });
         }
 
         #endregion static
@@ -88,7 +67,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// </summary>
         internal override bool UseVAT
         {
-            get { return GoodDocumentHeader.UseVAT(localDocHeader, DocID); }
+            get { return GoodDocumentHelper.UseVAT(localDocHeader, DocID); }
         }
 
         /// <summary>
@@ -96,7 +75,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// </summary>
         public override Warehouse PrimaryWarehouse
         {
-            get { return GoodDocumentHeader.LoadPrimaryWarehouse(localDocHeader, DocID, Session); }
+            get { return GoodDocumentHelper.LoadPrimaryWarehouse(localDocHeader, DocID, Session); }
         }
 
         /// <summary>
@@ -109,7 +88,7 @@ namespace QuaneRen.MP2003.Documents.Domain
             {
                 try
                 {
-                    string companyID = GoodDocumentHeader.GetValue(localDocHeader, DocID, DocumentHeaderKey.CompanyID);
+                    string companyID = GoodDocumentHelper.GetValue(localDocHeader, DocID, DocumentHeaderKey.CompanyID);
                     if (companyID.Length == 0) return null;
                     return Company.Load(Convert.ToInt32(companyID), Session);
                 }
@@ -131,7 +110,7 @@ namespace QuaneRen.MP2003.Documents.Domain
             {
                 try
                 {
-                    string currencyName = GoodDocumentHeader.GetValue(localDocHeader, DocID, DocumentHeaderKey.DocCurrencyName);
+                    string currencyName = GoodDocumentHelper.GetValue(localDocHeader, DocID, DocumentHeaderKey.DocCurrencyName);
                     if (currencyName.Length == 0) return Session.EnviromentSettings.CurrencyName;
                     return currencyName;
                 }
@@ -153,7 +132,7 @@ namespace QuaneRen.MP2003.Documents.Domain
             {
                 try
                 {
-                    string sum = GoodDocumentHeader.GetValue(localDocHeader, DocID, DocumentHeaderKey.SumTotalVAT);
+                    string sum = GoodDocumentHelper.GetValue(localDocHeader, DocID, DocumentHeaderKey.SumTotalVAT);
                     if (sum.Length == 0) return new Money(0);
                     // Read back the way CashOrder reads it: the text SetHeaderValue wrote.
                     return new Money(Convert.ToDecimal(sum));
@@ -167,49 +146,5 @@ namespace QuaneRen.MP2003.Documents.Domain
         }
 
         #endregion properties
-    }
-
-    /// <summary>
-    /// Header reads shared by the goods documents (kept here, as the goods document files hold one
-    /// class each). Unlike Document.GetHeaderStringValue, a missing header row reads as an empty
-    /// value, so data stored without these fields still works.
-    /// </summary>
-    internal static class GoodDocumentHeader
-    {
-        /// <summary>
-        /// The trimmed value of the header, or "" when its row is missing or its value is null.
-        /// </summary>
-        internal static string GetValue(DocumentDataSet.LOCALDOCHEADERDataTable header, int docID, DocumentHeaderKey key)
-        {
-            DocumentDataSet.LOCALDOCHEADERRow row = header.FindByDOCIDFIELDKEY(docID, (int)key);
-            if (row == null || row.IsFIELDVALUENull()) return "";
-            return row.FIELDVALUE.Trim();
-        }
-
-        /// <summary>
-        /// True only when the IsUseVAT header holds "1".
-        /// </summary>
-        internal static bool UseVAT(DocumentDataSet.LOCALDOCHEADERDataTable header, int docID)
-        {
-            return GetValue(header, docID, DocumentHeaderKey.IsUseVAT) == "1";
-        }
-
-        /// <summary>
-        /// The warehouse of the WAREHOUSE header, or null when that header is missing or empty.
-        /// </summary>
-        internal static Warehouse LoadPrimaryWarehouse(DocumentDataSet.LOCALDOCHEADERDataTable header, int docID, Session session)
-        {
-            try
-            {
-                string warehouseID = GetValue(header, docID, DocumentHeaderKey.WAREHOUSE);
-                if (warehouseID.Length == 0) return null;
-                return Warehouse.Load(Convert.ToInt32(warehouseID), session);
-            }
-            catch (Exception e)
-            {
-                Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, session.CurUser.UserID));
-                throw;
-            }
-        }
     }
 }

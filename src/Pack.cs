@@ -174,7 +174,7 @@ namespace QuaneRen.MP2003.Documents.Domain {
                     if (Art.IsAlive(packRow.ARTID, session))
                     {
                         Pack pack = new Pack(packRow, session);
-                        Globals.Units.Quantity q = new Globals.Units.Quantity(1, pack.PackDType, pack.QuantMask);
+                        Globals.Units.Quantity q = new Globals.Units.Quantity(decimal.One, pack.PackDType, pack.QuantMask);
                         KeyValuePair<Pack, Globals.Units.Quantity> packAndQ = new KeyValuePair<Pack, Globals.Units.Quantity> (pack, q);
                         result.Add (packAndQ);
                     }

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using QuaneRen.Globals;
-using QuaneRen.MP2003.Documents.Gateways;
 using QuaneRen.MP2003.Documents.Services;
-using Log = QuaneRen.Globals.Log;
 
 namespace QuaneRen.MP2003.Documents.Domain
 {
@@ -40,28 +38,8 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// <exception cref="NotFoundException">There is no such price level.</exception>
         public static PrcLevel Load(int prcLevelID, Session session)
         {
-            try
-            {
-                if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
-
-                ReferenceGateway gateway = new ReferenceGateway(session.DataProvider);
-                DataRow row = gateway.LoadPrcLevel(prcLevelID);
-                if (row == null)
-                    throw new NotFoundException(String.Format(CultureStrings.PrcLevelNotFound, prcLevelID));
-                return new PrcLevel(row, session);
-            }
-            catch (NotFoundException e)
-            {
-                Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
-                throw;
-            }
-            catch (Exception e)
-            {
-                Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
-                throw;
-            }
+            return ReferenceHelper.Load(prcLevelID, session, gateway => gateway.LoadPrcLevel(prcLevelID),
+                id => String.Format(CultureStrings.PrcLevelNotFound, id), row => new PrcLevel(row, session));
         }
 
         #endregion
@@ -77,11 +55,5 @@ namespace QuaneRen.MP2003.Documents.Domain
         }
 
         #endregion
-
-        private static int CurUserID(Session session)
-        {
-            if (session == null || session.CurUser == null) return 0;
-            return session.CurUser.UserID;
-        }
     }
 }

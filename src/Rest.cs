@@ -64,13 +64,13 @@ namespace QuaneRen.MP2003.Documents.Domain
             catch (PermissionException e)
             {
                 Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, ReferenceHelper.CurUserID(session)));
                 throw;
             }
             catch (Exception e)
             {
                 Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, ReferenceHelper.CurUserID(session)));
                 throw;
             }
         }
@@ -88,11 +88,5 @@ namespace QuaneRen.MP2003.Documents.Domain
         }
 
         #endregion
-
-        private static int CurUserID(Session session)
-        {
-            if (session == null || session.CurUser == null) return 0;
-            return session.CurUser.UserID;
-        }
     }
 }

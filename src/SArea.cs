@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using QuaneRen.Globals;
-using QuaneRen.MP2003.Documents.Gateways;
 using QuaneRen.MP2003.Documents.Services;
-using Log = QuaneRen.Globals.Log;
 
 namespace QuaneRen.MP2003.Documents.Domain
 {
@@ -33,7 +31,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         private SArea(DataRow row, Firm firm, Session session) : base(session)
         {
             sareaID = Convert.ToInt32(row["SAREAID"]);
-            sareaName = row.IsNull("SAREANAME") ? "" : Convert.ToString(row["SAREANAME"]);
+            sareaName = ReferenceHelper.GetString(row, "SAREANAME");
             isDeleted = Convert.ToInt32(row["DELFLAG"]) != 0;
             this.firm = firm;
         }
@@ -62,25 +60,8 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// <exception cref="NotFoundException">There is no such area.</exception>
         public static SArea Load(int sareaID, Session session)
         {
-            try
-            {
-                SArea sarea = Find(sareaID, session);
-                if (sarea == null)
-                    throw new NotFoundException(String.Format(CultureStrings.SareaNotFound, sareaID));
-                return sarea;
-            }
-            catch (NotFoundException e)
-            {
-                Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
-                throw;
-            }
-            catch (Exception e)
-            {
-                Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
-                throw;
-            }
+            return ReferenceHelper.Load(sareaID, session, gateway => gateway.LoadSArea(sareaID),
+                id => String.Format(CultureStrings.SareaNotFound, id), row => Create(row, session));
         }
 
         /// <summary>
@@ -91,25 +72,13 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// <exception cref="NotFoundException">There is no such area, or it is marked deleted.</exception>
         public static SArea LoadAlive(int sareaID, Session session)
         {
-            try
-            {
-                SArea sarea = Find(sareaID, session);
-                if (sarea == null || sarea.IsDeleted)
-                    throw new NotFoundException(String.Format(CultureStrings.SareaNotFound, sareaID));
-                return sarea;
-            }
-            catch (NotFoundException e)
-            {
-                Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
-                throw;
-            }
-            catch (Exception e)
-            {
-                Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
-                throw;
-            }
+            // The firm is loaded before the flag is looked at, as Load does.
+            return ReferenceHelper.Load(sareaID, session, gateway => gateway.LoadSArea(sareaID),
+                id => String.Format(CultureStrings.SareaNotFound, id), row =>
+                {
+                    SArea sarea = Create(row, session);
+                    return sarea.IsDeleted ? null : sarea;
+                });
         }
 
         /// <summary>
@@ -129,17 +98,10 @@ namespace QuaneRen.MP2003.Documents.Domain
         }
 
         /// <summary>
-        /// Reads the area row and its firm; null when the row is absent.
+        /// Builds the area from its SAREA row, loading its firm.
         /// </summary>
-        private static SArea Find(int sareaID, Session session)
+        private static SArea Create(DataRow row, Session session)
         {
-            if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
-
-            ReferenceGateway gateway = new ReferenceGateway(session.DataProvider);
-            DataRow row = gateway.LoadSArea(sareaID);
-            if (row == null)
-                return null;
-
             Firm firm = null;
             if (!row.IsNull("FIRMID"))
                 firm = Firm.Load(Convert.ToInt32(row["FIRMID"]), session);
@@ -235,11 +197,5 @@ namespace QuaneRen.MP2003.Documents.Domain
         }
 
         #endregion
-
-        private static int CurUserID(Session session)
-        {
-            if (session == null || session.CurUser == null) return 0;
-            return session.CurUser.UserID;
-        }
     }
 }

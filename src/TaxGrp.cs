@@ -2,9 +2,7 @@ using System;
 using System.Data;
 using QuaneRen.Globals;
 using QuaneRen.Globals.Units;
-using QuaneRen.MP2003.Documents.Gateways;
 using QuaneRen.MP2003.Documents.Services;
-using Log = QuaneRen.Globals.Log;
 
 namespace QuaneRen.MP2003.Documents.Domain.ReferedItem
 {
@@ -56,28 +54,8 @@ namespace QuaneRen.MP2003.Documents.Domain.ReferedItem
         /// <exception cref="NotFoundException">There is no such group.</exception>
         public static TaxGrp Load(int taxGrpID, Session session)
         {
-            try
-            {
-                if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
-
-                ReferenceGateway gateway = new ReferenceGateway(session.DataProvider);
-                DataRow row = gateway.LoadTaxGrp(taxGrpID);
-                if (row == null)
-                    throw new NotFoundException(String.Format(CultureStrings.TaxGrpNotFound, taxGrpID));
-                return new TaxGrp(row, session);
-            }
-            catch (NotFoundException e)
-            {
-                Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
-                throw;
-            }
-            catch (Exception e)
-            {
-                Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
-                throw;
-            }
+            return ReferenceHelper.Load(taxGrpID, session, gateway => gateway.LoadTaxGrp(taxGrpID),
+                id => String.Format(CultureStrings.TaxGrpNotFound, id), row => new TaxGrp(row, session));
         }
 
         #endregion
@@ -101,11 +79,5 @@ namespace QuaneRen.MP2003.Documents.Domain.ReferedItem
         }
 
         #endregion
-
-        private static int CurUserID(Session session)
-        {
-            if (session == null || session.CurUser == null) return 0;
-            return session.CurUser.UserID;
-        }
     }
 }

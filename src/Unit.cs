@@ -2,9 +2,7 @@ using System;
 using System.Data;
 using QuaneRen.Globals;
 using QuaneRen.MP2003.Globals;
-using QuaneRen.MP2003.Documents.Gateways;
 using QuaneRen.MP2003.Documents.Services;
-using Log = QuaneRen.Globals.Log;
 
 namespace QuaneRen.MP2003.Documents.Domain
 {
@@ -31,7 +29,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         private Unit(DataRow row, Session session) : base(session)
         {
             unitID = Convert.ToInt32(row["UNITID"]);
-            unitName = row.IsNull("UNITNAME") ? "" : Convert.ToString(row["UNITNAME"]);
+            unitName = ReferenceHelper.GetString(row, "UNITNAME");
         }
 
         /// <summary>
@@ -55,28 +53,8 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// <exception cref="NotFoundException">There is no such unit.</exception>
         public static Unit Load(int unitID, Session session)
         {
-            try
-            {
-                if (session == null) throw new ArgumentNullException(CultureStrings.SessionIsNull);
-
-                ReferenceGateway gateway = new ReferenceGateway(session.DataProvider);
-                DataRow row = gateway.LoadUnit(unitID);
-                if (row == null)
-                    throw new NotFoundException(String.Format(CultureStrings.UnitNotFound, unitID));
-                return new Unit(row, session);
-            }
-            catch (NotFoundException e)
-            {
-                Log.Write(e, Log.MessageType.Error,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ItemStorageLoadError, CurUserID(session)));
-                throw;
-            }
-            catch (Exception e)
-            {
-                Log.Write(e,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.ObjectGetError, CurUserID(session)));
-                throw;
-            }
+            return ReferenceHelper.Load(unitID, session, gateway => gateway.LoadUnit(unitID),
+                id => String.Format(CultureStrings.UnitNotFound, id), row => new Unit(row, session));
         }
 
         /// <summary>
@@ -116,11 +94,5 @@ namespace QuaneRen.MP2003.Documents.Domain
         }
 
         #endregion
-
-        private static int CurUserID(Session session)
-        {
-            if (session == null || session.CurUser == null) return 0;
-            return session.CurUser.UserID;
-        }
     }
 }
