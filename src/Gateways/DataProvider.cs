@@ -194,7 +194,7 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 // Reader column index -> table column, or null when the table lacks it.
                 DataColumn[] map = new DataColumn[reader.FieldCount];
                 for (int i = 0; i < reader.FieldCount; i++)
-                    map[i] = FindColumn(table, reader.GetName(i));
+                    map[i] = table.Columns[reader.GetName(i)];
 
                 while (reader.Read())
                 {
@@ -211,6 +211,18 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 }
             }
             table.AcceptChanges();
+        }
+
+        /// <summary>
+        /// Runs a query and returns its first column, read as int, one element per row.
+        /// </summary>
+        public int[] SelectIDs(string sql, params object[] args)
+        {
+            DataTable table = Select(sql, args);
+            int[] ids = new int[table.Rows.Count];
+            for (int i = 0; i < ids.Length; i++)
+                ids[i] = Convert.ToInt32(table.Rows[i][0]);
+            return ids;
         }
 
         /// <summary>
@@ -263,14 +275,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 }
             }
             return command;
-        }
-
-        private static DataColumn FindColumn(DataTable table, string name)
-        {
-            foreach (DataColumn column in table.Columns)
-                if (String.Equals(column.ColumnName, name, StringComparison.OrdinalIgnoreCase))
-                    return column;
-            return null;
         }
         #endregion
     }

@@ -76,11 +76,7 @@ namespace QuaneRen.MP2003.Documents.Gateways
             StringBuilder columns = new StringBuilder();
             foreach (string field in fields)
             {
-                DataColumn column = null;
-                if (field != null)
-                    foreach (DataColumn candidate in itemsTable.Columns)
-                        if (String.Equals(candidate.ColumnName, field, StringComparison.OrdinalIgnoreCase))
-                            column = candidate;
+                DataColumn column = field == null ? null : itemsTable.Columns[field];
                 if (column == null)
                     throw new ArgumentException(String.Format(
                         "'{0}' is not a column of LOCALDOCITEMS.", field), "fields");
@@ -122,9 +118,9 @@ namespace QuaneRen.MP2003.Documents.Gateways
         /// </summary>
         public int[] LoadDocIDByParentID(int parentDocID)
         {
-            return ToIDs(provider.Select(
+            return provider.SelectIDs(
                 "SELECT DOCID FROM LOCALDOC WHERE PARENTDOCID = $1 AND DELFLAG = 0 ORDER BY DOCID",
-                parentDocID));
+                parentDocID);
         }
 
         /// <summary>
@@ -133,9 +129,9 @@ namespace QuaneRen.MP2003.Documents.Gateways
         /// </summary>
         public int[] LoadDocIDByParentID(int parentDocID, DocumentType docType)
         {
-            return ToIDs(provider.Select(
+            return provider.SelectIDs(
                 "SELECT DOCID FROM LOCALDOC WHERE PARENTDOCID = $1 AND DOCTYPE = $2 AND DELFLAG = 0 ORDER BY DOCID",
-                parentDocID, (int)docType));
+                parentDocID, (int)docType);
         }
         #endregion
 
@@ -436,14 +432,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
         private static NotFoundException DocNotFound(int docID)
         {
             return new NotFoundException(String.Format(CultureStrings.DocNotFound, docID));
-        }
-
-        private static int[] ToIDs(DataTable table)
-        {
-            int[] ids = new int[table.Rows.Count];
-            for (int i = 0; i < ids.Length; i++)
-                ids[i] = Convert.ToInt32(table.Rows[i][0]);
-            return ids;
         }
         #endregion
     }

@@ -65,12 +65,8 @@ namespace QuaneRen.MP2003.Documents.Gateways
         /// </summary>
         public int[] LoadAliveFirmSAreaIDs(int firmID)
         {
-            DataTable table = provider.Select(
+            return provider.SelectIDs(
                 "SELECT SAREAID FROM SAREA WHERE FIRMID = $1 AND DELFLAG = 0 ORDER BY SAREAID", firmID);
-            int[] ids = new int[table.Rows.Count];
-            for (int i = 0; i < ids.Length; i++)
-                ids[i] = Convert.ToInt32(table.Rows[i][0]);
-            return ids;
         }
 
         /// <summary>

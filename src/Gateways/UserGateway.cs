@@ -32,14 +32,10 @@ namespace QuaneRen.MP2003.Documents.Gateways
         /// </summary>
         public int[] LoadUserSAreaIDs(int userID)
         {
-            DataTable table = provider.Select(
+            return provider.SelectIDs(
                 "SELECT S.SAREAID FROM SAUSERSAREA U JOIN SAREA S ON S.SAREAID = U.SAREAID " +
                 "WHERE U.SAUSERID = $1 AND S.DELFLAG = 0 ORDER BY S.SAREAID",
                 userID);
-            int[] ids = new int[table.Rows.Count];
-            for (int i = 0; i < ids.Length; i++)
-                ids[i] = Convert.ToInt32(table.Rows[i][0]);
-            return ids;
         }
 
         /// <summary>
