@@ -60,10 +60,10 @@ namespace QuaneRen.MP2003.Documents.Domain
             try
             {
                 ReferenceGateway gateway = new ReferenceGateway(Session.DataProvider);
-                int[] sareaIDs = gateway.LoadAliveFirmSAreaIDs(FirmID);
                 List<SArea> result = new List<SArea>();
-                foreach (int sareaID in sareaIDs)
-                    result.Add(SArea.Load(sareaID, Session));
+                // The areas belong to this firm, so it is not loaded again for each of them.
+                foreach (DataRow row in gateway.LoadAliveFirmSAreas(FirmID).Rows)
+                    result.Add(new SArea(row, this, Session));
                 return result.ToArray();
             }
             catch (NotFoundException e)

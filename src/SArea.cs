@@ -28,7 +28,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         /// <summary>
         /// Builds an area from its SAREA row and its already loaded firm.
         /// </summary>
-        private SArea(DataRow row, Firm firm, Session session) : base(session)
+        internal SArea(DataRow row, Firm firm, Session session) : base(session)
         {
             sareaID = Convert.ToInt32(row["SAREAID"]);
             sareaName = ReferenceHelper.GetString(row, "SAREANAME");

@@ -61,12 +61,11 @@ namespace QuaneRen.MP2003.Documents.Gateways
 
         #region Lists and values
         /// <summary>
-        /// IDs of the firm's alive sales areas, in ascending order.
+        /// The firm's alive sales areas, ordered by SAREAID.
         /// </summary>
-        public int[] LoadAliveFirmSAreaIDs(int firmID)
+        public DataTable LoadAliveFirmSAreas(int firmID)
         {
-            return provider.SelectIDs(
-                "SELECT SAREAID FROM SAREA WHERE FIRMID = $1 AND DELFLAG = 0 ORDER BY SAREAID", firmID);
+            return provider.Select("SELECT * FROM SAREA WHERE FIRMID = $1 AND DELFLAG = 0 ORDER BY SAREAID", firmID);
         }
 
         /// <summary>
