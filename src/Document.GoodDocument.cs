@@ -207,6 +207,28 @@ namespace QuaneRen.MP2003.Documents.Domain
         }
 
         /// <summary>
+        /// Closes the document: saves it with the Closed status and writes its export rows.
+        /// </summary>
+        public void Close()
+        {
+            try
+            {
+                Session.DemandPermission(this, UserPermission.Permission.Close);
+                Save(true);
+            }
+            catch (PermissionException e)
+            {
+                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, Session.CurUser.UserID));
+                throw;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documents, Session.CurUser.UserID));
+                throw;
+            }
+        }
+
+        /// <summary>
         /// Удаляет документ.
         /// </summary>
         public override void Delete()

@@ -211,7 +211,7 @@ namespace QuaneRen.MP2003.Documents.Domain
                 }
                 else if ((availPack[0].Key.PackDType == Quantity.QuantityTypes.Float) && (PackDType == Quantity.QuantityTypes.Integer))
                 {
-                    quantity = new Quantity(PackQuantity.Amount, availPack[0].Key.PackDType, availPack[0].Key.QuantMask);
+                    quantity = new Quantity((decimal)PackQuantity.Amount, availPack[0].Key.PackDType, availPack[0].Key.QuantMask);
                 }
                 else
                 {

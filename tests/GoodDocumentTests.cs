@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using QuaneRen.Globals;
 using QuaneRen.Globals.Units;
 using QuaneRen.MP2003.Documents.Domain;
@@ -181,6 +180,12 @@ namespace QuaneRen.MP2003.Documents.Tests
             Assert.True(byCode.ReplaceUnknown());
             Assert.Equal(1, byCode.PackID);
             Assert.Equal(3, byCode.PackQuantity.Amount);
+            // Two pieces carried over to the one weight pack of cheese become 2.000 kg.
+            GoodItem weightByCode = Add(doc, Unknown, 2);
+            weightByCode.ArtCode = 123;
+            Assert.True(weightByCode.ReplaceUnknown());
+            Assert.Equal(2, weightByCode.PackID);
+            Assert.Equal(2000, weightByCode.PackQuantity.Amount);
 
             // Refusals: a known item, no key, an article with two packs, a stored line holding both keys.
             Assert.False(byCode.ReplaceUnknown());
@@ -235,12 +240,23 @@ namespace QuaneRen.MP2003.Documents.Tests
                 loaded.DocumentItems.Select(i => (i.PackID, i.PackQuantity.Amount, i.PriceVAT.Amount, i.Discount.Amount)));
             Equal(36m - 2m + 180m, loaded.SumTotalVAT);
 
-            // GoodDocument.Save(bool) is protected and no public member of a goods document calls
-            // Save(true), so closing is reached by reflection. Items not loaded are loaded by the close.
-            MethodInfo save = typeof(GoodDocument).GetMethod("Save", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null);
-            save.Invoke(Invoice.Load(id, false, session), new object[] { true });
-
+            // A user without the Close right is refused before anything is written.
+            Session clerk = new Session(5);
+            try
+            {
+                Assert.Throws<PermissionException>(() => Invoice.Load(id, false, clerk).Close());
+            }
+            finally
+            {
+                clerk.Close();
+            }
             Func<string, int> count = sql => Convert.ToInt32(db.Sql(sql, id));
+            Assert.Equal((int)loaded.DocStatus, count("SELECT DOCSTATUS FROM LOCALDOC WHERE DOCID = $1"));
+            Assert.Equal(0, count("SELECT count(*) FROM DOC WHERE DOCID = $1"));
+
+            // Items not loaded are loaded by the close.
+            Invoice.Load(id, false, session).Close();
+
             Assert.Equal((int)DocumentStatus.Closed, count("SELECT DOCSTATUS FROM LOCALDOC WHERE DOCID = $1"));
             int headers = count("SELECT count(*) FROM LOCALDOCHEADER WHERE DOCID = $1");
             Assert.Equal(headers, count("SELECT HEADERQTY FROM DOC WHERE DOCID = $1"));
@@ -249,9 +265,8 @@ namespace QuaneRen.MP2003.Documents.Tests
             Assert.Equal(2, count("SELECT count(*) FROM DOCITEMS WHERE DOCID = $1"));
             Assert.Equal(216m, db.Sql("SELECT sum(ITEMSUMVAT) FROM DOCITEMS WHERE DOCID = $1", id));
 
-            Exception e = Assert.Throws<TargetInvocationException>(() => save.Invoke(Invoice.Load(id, false, session), new object[] { true })).InnerException;
-            Assert.IsType<DocumentException>(e);
-            Assert.Contains(doc.DocNumber + " is already closed", e.Message);
+            Assert.Contains(doc.DocNumber + " is already closed",
+                Assert.Throws<DocumentException>(() => Invoice.Load(id, false, session).Close()).Message);
 
             loaded.Delete();
             Assert.Null(db.Sql("SELECT DOCID FROM LOCALDOC WHERE DOCID = $1", id));
