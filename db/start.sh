@@ -48,7 +48,6 @@ unix_socket_directories = '$PGDIR/sock'
 fsync = off
 synchronous_commit = off
 full_page_writes = off
-max_connections = 300
 CONF
 
 echo "Starting PostgreSQL on 127.0.0.1:$PGPORT..."

@@ -17,7 +17,6 @@ namespace QuaneRen.MP2003.Documents.Domain
         private static SArea zeroSArea = null;
 
         private int sareaID;
-        private string sareaName;
         private Firm firm;
         private bool isDeleted;
 
@@ -31,7 +30,6 @@ namespace QuaneRen.MP2003.Documents.Domain
         internal SArea(DataRow row, Firm firm, Session session) : base(session)
         {
             sareaID = Convert.ToInt32(row["SAREAID"]);
-            sareaName = ReferenceHelper.GetString(row, "SAREANAME");
             isDeleted = Convert.ToInt32(row["DELFLAG"]) != 0;
             this.firm = firm;
         }
@@ -42,7 +40,6 @@ namespace QuaneRen.MP2003.Documents.Domain
         private SArea() : base(null)
         {
             sareaID = 0;
-            sareaName = null;
             firm = null;
             isDeleted = false;
         }
@@ -126,20 +123,6 @@ namespace QuaneRen.MP2003.Documents.Domain
         public int SAreaID
         {
             get { return sareaID; }
-        }
-
-        /// <summary>
-        /// Name of the area; the zero area gives its localized name.
-        /// </summary>
-        public string SAreaName
-        {
-            get
-            {
-                // Read at each call, so the zero area follows the current UI culture.
-                if (IsZeroSArea)
-                    return CultureStrings.ZerroSAreaName;
-                return sareaName;
-            }
         }
 
         /// <summary>

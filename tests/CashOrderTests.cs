@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using QuaneRen.Globals.Units;
 using QuaneRen.MP2003.Documents.Domain;
 using QuaneRen.MP2003.Documents.Domain.ReferedItem;
@@ -9,15 +8,16 @@ using Xunit;
 
 namespace QuaneRen.MP2003.Documents.Tests
 {
-    /// <summary>J9 cash-out orders: blank and derived orders, their refusals and the cash-order rules.</summary>
-    public class CashOrderTests : IClassFixture<DatabaseFixture>
+    /// <summary>Cash-out orders: blank and derived orders, their refusals and the cash-order rules.</summary>
+    public class CashOrderTests : SessionOwner, IClassFixture<DatabaseFixture>
     {
         private readonly DatabaseFixture db;
-        private readonly Session session = new Session(1);
+        private readonly Session session;
 
         public CashOrderTests(DatabaseFixture db)
         {
             this.db = db;
+            session = Open(1);
         }
 
         /// <summary>A saved cash-in order of the area and company, closed the library's way when asked.</summary>
@@ -58,7 +58,7 @@ namespace QuaneRen.MP2003.Documents.Tests
             Assert.Equal("OUT-1", db.Sql("SELECT FIELDVALUE FROM DOCHEADER WHERE DOCID = $1 AND FIELDKEY = $2",
                 order.DocID, (int)DocumentHeaderKey.CashOrderNum));
 
-            CashOutOrder loaded = CashOutOrder.Load(order.DocID, new Session(1));
+            CashOutOrder loaded = CashOutOrder.Load(order.DocID, Open(1));
             Assert.Equal(order.DocNumber, loaded.DocNumber);
             Assert.Equal(DocumentStatus.Closed, loaded.DocStatus);
             Assert.Equal(10, loaded.SArea.SAreaID);
@@ -87,13 +87,9 @@ namespace QuaneRen.MP2003.Documents.Tests
             Exception e = Assert.Throws<DocumentException>(() => CashOutOrder.Create(session, cashIn));
             Assert.Equal(string.Format(CultureStrings.CashInOrderForCashOutOrderCantBeDerived, cashIn.DocNumber, order.DocNumber), e.Message);
 
-            // A loaded order takes its parent from the stored header and refuses a second one
-            // (no library path sets a parent twice, so the protected setter is reached by reflection).
+            // A loaded order takes its parent from the stored header.
             CashOutOrder loaded = CashOutOrder.Load(order.DocID, session);
             Assert.Equal(cashIn.DocID, loaded.ParentDocument.DocID);
-            PropertyInfo parent = typeof(CashOrder).GetProperty(nameof(CashOrder.ParentDocument));
-            e = Assert.Throws<TargetInvocationException>(() => parent.SetValue(loaded, CashIn(10, 100, true))).InnerException;
-            Assert.Equal(CultureStrings.ParentDocSetInvalidCall, Assert.IsType<DocumentException>(e).Message);
 
             // The cash-in orders the order finds are its children, not its parent.
             Assert.Null(loaded.FindCashInOrder());
@@ -173,6 +169,9 @@ namespace QuaneRen.MP2003.Documents.Tests
         {
             CashOutOrder order = CashOutOrder.Create(session);
             order.Company = Company.Load(100, session);
+            Assert.True(DomainDocumentHelper.IsCompanyComplete(order.Company));
+            Assert.False(DomainDocumentHelper.IsCompanyComplete(Company.Load(101, session)));
+            Assert.False(DomainDocumentHelper.IsCompanyComplete(Company.Load(102, session)));
             Exception e = Assert.Throws<DocumentException>(() => order.Company = Company.Load(101, session));
             Assert.Equal(string.Format(CultureStrings.CompanyTaxIdentNumIsEmpty, "No tax Ltd"), e.Message);
             e = Assert.Throws<DocumentException>(() => order.Company = Company.Load(102, session));

@@ -10,8 +10,8 @@ using Xunit;
 
 namespace QuaneRen.MP2003.Documents.Tests
 {
-    /// <summary>J12 article catalogue: packs, prices, barcodes and templates, groups.</summary>
-    public class CatalogueTests : IClassFixture<DatabaseFixture>
+    /// <summary>Article catalogue: packs, prices, barcodes and templates, groups.</summary>
+    public class CatalogueTests : SessionOwner, IClassFixture<DatabaseFixture>
     {
         private readonly Session session;
 
@@ -20,7 +20,7 @@ namespace QuaneRen.MP2003.Documents.Tests
             // Pack 1000: a weighed cheese pack bound to no template, sharing the barcode of pack 1.
             db.Sql("INSERT INTO PACK VALUES (1000, 2, NULL, NULL, NULL, 2, NULL, 'Cheese 1kg', 1, 3, 2, 30, 0, 0, 0) ON CONFLICT DO NOTHING");
             db.Sql("INSERT INTO EXBARC VALUES (1000, '4820000000011', 0, 0) ON CONFLICT DO NOTHING");
-            session = new Session(1);
+            session = Open(1);
         }
 
         [Fact]
@@ -66,7 +66,7 @@ namespace QuaneRen.MP2003.Documents.Tests
         {
             Pack unknown = Pack.CreateUnknownPack(session);
             Assert.True(unknown.IsUnknown);
-            Assert.Same(unknown, Pack.CreateUnknownPack(new Session(true, true)));
+            Assert.Same(unknown, Pack.CreateUnknownPack(Open()));
             Assert.Equal(DocumentHelper.UnknownID, unknown.Art.ArtID);
             Assert.True(Pack.IsAlive(DocumentHelper.UnknownID, session));
         }

@@ -9,8 +9,8 @@ using Xunit;
 
 namespace QuaneRen.MP2003.Documents.Tests
 {
-    /// <summary>J3 numbering, J4 loading and finding, J5 header edits and status, J6 locks, number uniqueness on save.</summary>
-    public class DocumentTests : IClassFixture<DatabaseFixture>
+    /// <summary>Numbering, loading and finding, header edits and status, locks, number uniqueness on save.</summary>
+    public class DocumentTests : SessionOwner, IClassFixture<DatabaseFixture>
     {
         private readonly DatabaseFixture db;
         private readonly Session session;
@@ -19,7 +19,7 @@ namespace QuaneRen.MP2003.Documents.Tests
         {
             this.db = db;
             db.Sql("DELETE FROM MDSDOCMANAGERCFG");
-            session = new Session(1);
+            session = Open(1);
         }
 
         /// <summary>A saved goods document of firm 1 (area 10) with a fresh number.</summary>
@@ -55,7 +55,7 @@ namespace QuaneRen.MP2003.Documents.Tests
         public void NumberTakesSettingsPrefixPaddedToTen()
         {
             db.Sql("INSERT INTO MDSDOCMANAGERCFG VALUES ('USEMDSDOCPREFIX', '1'), ('MDSDOCPREFIX', 'AB')");
-            Session s = new Session(1);
+            Session s = Open(1);
             int last = Convert.ToInt32(db.Sql("SELECT COALESCE(MAX(LASTID), 0) FROM IDCOUNTER WHERE TABLENAME = 'LOCALDOC'"));
             string number = Document.CreateDocumentNumber(s, Firm.Load(1, s), DocumentType.Invoice, DateTime.Today);
             Assert.Equal("AB" + (last + 1).ToString("D8"), number);
@@ -233,7 +233,7 @@ namespace QuaneRen.MP2003.Documents.Tests
         public void LockBelongsToItsHolder()
         {
             db.Sql("INSERT INTO SAUSER VALUES (1000, 1, 'Other', 1, 0, 0)");
-            Session other = new Session(1000);
+            Session other = Open(1000);
             // A new document is stored locked by its creator.
             Inventory mine = Saved<Inventory>(DocumentType.ReceiptInventory);
             Document theirs = Document.LoadDocument(mine.DocID, false, other);

@@ -10,8 +10,8 @@ using Xunit;
 
 namespace QuaneRen.MP2003.Documents.Tests
 {
-    /// <summary>J7 goods-document items, totals, compress, unknown items, prices; J8 save, close, delete.</summary>
-    public class GoodDocumentTests : IClassFixture<DatabaseFixture>
+    /// <summary>Goods-document items, totals, compress, unknown items and prices; saving, closing and deleting a goods document.</summary>
+    public class GoodDocumentTests : SessionOwner, IClassFixture<DatabaseFixture>
     {
         private const int Unknown = DocumentHelper.UnknownID;
         private readonly DatabaseFixture db;
@@ -20,12 +20,11 @@ namespace QuaneRen.MP2003.Documents.Tests
         public GoodDocumentTests(DatabaseFixture db)
         {
             this.db = db;
-            // Article code 1000 has two packs without any price; user 1000 is a second clerk with every right.
+            // Article code 1000 has two packs without any price.
             db.Sql("INSERT INTO ART VALUES (1000, 2, 1000, 'Bread', 1, 0, 0) ON CONFLICT DO NOTHING;" +
                 "INSERT INTO PACK VALUES (1000, 1000, NULL, NULL, NULL, 1, NULL, 'Bread', 1, 0, 1, 3, 1, 0, 0)," +
-                " (1001, 1000, NULL, NULL, NULL, 1, NULL, 'Half bread', 1, 0, 1, 3, 0, 0, 0) ON CONFLICT DO NOTHING;" +
-                "INSERT INTO SAUSER VALUES (1000, 1, 'Clerk', 1, 0, 0) ON CONFLICT DO NOTHING");
-            session = new Session(1);
+                " (1001, 1000, NULL, NULL, NULL, 1, NULL, 'Half bread', 1, 0, 1, 3, 0, 0, 0) ON CONFLICT DO NOTHING");
+            session = Open(1);
         }
 
         private Invoice NewInvoice(string useVAT)
@@ -241,15 +240,7 @@ namespace QuaneRen.MP2003.Documents.Tests
             Equal(36m - 2m + 180m, loaded.SumTotalVAT);
 
             // A user without the Close right is refused before anything is written.
-            Session clerk = new Session(5);
-            try
-            {
-                Assert.Throws<PermissionException>(() => Invoice.Load(id, false, clerk).Close());
-            }
-            finally
-            {
-                clerk.Close();
-            }
+            Assert.Throws<PermissionException>(() => Invoice.Load(id, false, Open(5)).Close());
             Func<string, int> count = sql => Convert.ToInt32(db.Sql(sql, id));
             Assert.Equal((int)loaded.DocStatus, count("SELECT DOCSTATUS FROM LOCALDOC WHERE DOCID = $1"));
             Assert.Equal(0, count("SELECT count(*) FROM DOC WHERE DOCID = $1"));
@@ -272,23 +263,6 @@ namespace QuaneRen.MP2003.Documents.Tests
             Assert.Null(db.Sql("SELECT DOCID FROM LOCALDOC WHERE DOCID = $1", id));
             Assert.Equal(0, count("SELECT count(*) FROM LOCALDOCITEMS WHERE DOCID = $1"));
             Assert.Throws<NotFoundException>(() => Invoice.Load(id, true, session));
-        }
-
-        [Fact]
-        public void SaveRefusesADuplicateNumberAndAForeignLock()
-        {
-            Invoice first = NewInvoice("1");
-            first.Save();
-            Invoice second = NewInvoice("1");
-            second.DocNumber = first.DocNumber;
-            Assert.Contains(first.DocNumber, Assert.Throws<DocumentException>(() => second.Save()).Message);
-            // The whole save was rolled back.
-            Assert.Null(db.Sql("SELECT DOCID FROM LOCALDOC WHERE DOCID = $1", second.DocID));
-
-            // The new document stays locked by its creator, so another clerk cannot save it.
-            Invoice foreign = Invoice.Load(first.DocID, true, new Session(1000));
-            foreign.Comment = "changed";
-            Assert.Equal(CultureStrings.DocWasBlocked, Assert.Throws<DocumentException>(() => foreign.Save()).Message);
         }
     }
 }

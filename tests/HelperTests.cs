@@ -13,8 +13,8 @@ using K = QuaneRen.MP2003.Globals.DocumentHeaderKey;
 
 namespace QuaneRen.MP2003.Documents.Tests
 {
-    /// <summary>J13 header and reference helpers, J14 message texts.</summary>
-    public class HelperTests : IClassFixture<DatabaseFixture>
+    /// <summary>The header and reference helpers of DomainDocumentHelper, and a text for every message key the code reads.</summary>
+    public class HelperTests : SessionOwner, IClassFixture<DatabaseFixture>
     {
         private readonly DatabaseFixture db;
 
@@ -52,21 +52,6 @@ namespace QuaneRen.MP2003.Documents.Tests
         }
 
         [Fact]
-        public void CompanyNeedsTaxAndRegistryNumbers()
-        {
-            Session session = new Session(1);
-            Company complete = Company.Load(100, session), noTax = Company.Load(101, session), noReg = Company.Load(102, session);
-            DomainDocumentHelper.CheckCompany(complete);
-            Assert.True(DomainDocumentHelper.IsCompanyComplete(complete));
-            Assert.False(DomainDocumentHelper.IsCompanyComplete(noTax));
-            Assert.False(DomainDocumentHelper.IsCompanyComplete(noReg));
-            Assert.Equal(string.Format(CultureStrings.CompanyTaxIdentNumIsEmpty, "No tax Ltd"),
-                Assert.Throws<DocumentException>(() => DomainDocumentHelper.CheckCompany(noTax)).Message);
-            Assert.Equal(string.Format(CultureStrings.CompanyRegistryNumIsEmpty, "No reg Ltd"),
-                Assert.Throws<DocumentException>(() => DomainDocumentHelper.CheckCompany(noReg)).Message);
-        }
-
-        [Fact]
         public void ToSystemTypeRefusesUndefinedValues()
         {
             Assert.Equal(SystemType.Office, DomainDocumentHelper.ToSystemType(2));
@@ -77,7 +62,7 @@ namespace QuaneRen.MP2003.Documents.Tests
         [Fact]
         public void ExpenditureHasAtMostOneBill()
         {
-            Session session = new Session(1);
+            Session session = Open(1);
             Expenditure expenditure = TestData.Filled<Expenditure>(session, DocumentType.RequestPaymentOrder);
             Assert.Null(expenditure.Bill);
             string insert = "INSERT INTO LOCALDOC VALUES ($1, $2, 10, NULL, '20240105', $3, 2, $4, $5, NULL)";

@@ -6,8 +6,8 @@ using Xunit;
 
 namespace QuaneRen.MP2003.Documents.Tests
 {
-    /// <summary>J2 permission rules: the static and the preloaded CheckPermission overloads.</summary>
-    public class PermissionsTests : IClassFixture<DatabaseFixture>
+    /// <summary>Permission rules: the static and the preloaded CheckPermission overloads.</summary>
+    public class PermissionsTests : SessionOwner, IClassFixture<DatabaseFixture>
     {
         public PermissionsTests(DatabaseFixture db)
         {
@@ -47,23 +47,22 @@ namespace QuaneRen.MP2003.Documents.Tests
         public void GuestsAndInactiveUsersAreRefusedEverything(int userID)
         {
             // Profile 1 holds every right, yet the user flags decide first.
-            Assert.Equal(All(false), Check(new Session(userID), 1, 10, PermissionObject.Invoice, Permission.Create));
+            Assert.Equal(All(false), Check(Open(userID), 1, 10, PermissionObject.Invoice, Permission.Create));
         }
 
         [Fact]
         public void SystemUserIsAllowedWithoutRights()
         {
-            Session system = new Session(true, true);
+            Session system = Open();
             Assert.Equal(All(true), Check(system, 2, 20, PermissionObject.ExpenditureTask, Permission.TaskManagment));
-            system.Close();
         }
 
         [Fact]
         public void RightsFollowTheProfileBits()
         {
-            Assert.Equal(All(true), Check(new Session(1), 2, 20, PermissionObject.CashOutOrder, Permission.Close));
+            Assert.Equal(All(true), Check(Open(1), 2, 20, PermissionObject.CashOutOrder, Permission.Close));
             // Without area control the firm and area of user 5 do not matter.
-            Session user5 = new Session(5);
+            Session user5 = Open(5);
             Assert.Equal(All(true), Check(user5, 2, 20, PermissionObject.Invoice, Permission.Create));
             Assert.Equal(All(true), Check(user5, 1, 10, PermissionObject.Invoice, Permission.Create | Permission.Edit));
             Assert.Equal(All(false), Check(user5, 1, 10, PermissionObject.Invoice, Permission.Edit));
@@ -74,7 +73,7 @@ namespace QuaneRen.MP2003.Documents.Tests
         public void AreaControlNeedsAnAreaOfTheUser()
         {
             // User 4 works in area 20 of firm 2 only.
-            Session user4 = new Session(4);
+            Session user4 = Open(4);
             Assert.Equal(All(true), Check(user4, 2, 20, PermissionObject.Invoice, Permission.Create));
             Assert.Equal(new[] { true, false, false, true, false, false }, Check(user4, 1, 10, PermissionObject.Invoice, Permission.Create));
             // Firm 1 and area 20: the firm check fails, the area check passes.

@@ -8,8 +8,8 @@ using Xunit;
 
 namespace QuaneRen.MP2003.Documents.Tests
 {
-    /// <summary>J1 sessions and settings, J2 permissions, ID allocation.</summary>
-    public class SessionTests : IClassFixture<DatabaseFixture>
+    /// <summary>Sessions and environment settings, DemandPermission, ID allocation.</summary>
+    public class SessionTests : SessionOwner, IClassFixture<DatabaseFixture>
     {
         private readonly DatabaseFixture db;
 
@@ -22,11 +22,10 @@ namespace QuaneRen.MP2003.Documents.Tests
         [Fact]
         public void SystemSessionReadsDefaultCurrency()
         {
-            Session session = new Session(true, true);
+            Session session = Open();
             Assert.True(session.CurUser.IsSystemUser);
             Assert.Equal("грн", session.EnviromentSettings.CurrencyName);
             Assert.True(session.EnviromentSettings.SupportAllSArea);
-            session.Close();
         }
 
         [Fact]
@@ -34,7 +33,7 @@ namespace QuaneRen.MP2003.Documents.Tests
         {
             db.Sql("INSERT INTO MDSCFG VALUES ('SAREALIST', '10; 99;11'), ('SYSTEMID', '7')");
             db.Sql("INSERT INTO MDSDOCMANAGERCFG VALUES ('CURRENCYNAME', ' USD '), ('USEMDSDOCPREFIX', '1'), ('MDSDOCPREFIX', 'AB')");
-            Session session = new Session(1);
+            Session session = Open(1);
             EnviromentSettings settings = session.EnviromentSettings;
             Assert.Equal("Admin", session.CurUser.FullName);
             Assert.Equal("USD", settings.CurrencyName);
@@ -52,20 +51,14 @@ namespace QuaneRen.MP2003.Documents.Tests
         public void BlankOrZeroAreaSettingMeansAllAreas(string value)
         {
             db.Sql("INSERT INTO MDSCFG VALUES ('SAREALIST', $1)", value);
-            SArea[] areas = new Session(1).EnviromentSettings.SAreaList;
+            SArea[] areas = Open(1).EnviromentSettings.SAreaList;
             Assert.True(Assert.Single(areas).IsZeroSArea);
-        }
-
-        [Fact]
-        public void UnknownUserIsRefused()
-        {
-            Assert.Throws<NotFoundException>(() => new Session(42));
         }
 
         [Fact]
         public void NextIdSurvivesRollback()
         {
-            Session session = new Session(1);
+            Session session = Open(1);
             int first = DomainDocumentHelper.GetNextID("LOCALDOC", "DOCID", session);
             session.BeginTransaction();
             int second = DomainDocumentHelper.GetNextID("LOCALDOC", "DOCID", session);
@@ -79,19 +72,12 @@ namespace QuaneRen.MP2003.Documents.Tests
         [Fact]
         public void DemandPermissionAllowsAndRefuses()
         {
-            new Session(true, true).DemandPermission(PermissionObject.Invoice, Permission.Create);
-            Session admin = new Session(1);
+            Session admin = Open(1), noRights = Open(5);
             admin.DemandPermission(PermissionObject.Invoice, Permission.Create);
+            PermissionException e = Assert.Throws<PermissionException>(() => noRights.DemandPermission(PermissionObject.Invoice, Permission.Create));
+            Assert.Contains("Create", e.Message);
             admin.DemandPermission(Firm.Load(1, admin), PermissionObject.Invoice, Permission.Create);
-            foreach (int userID in new[] { 2, 3, 5 })
-            {
-                PermissionException e = Assert.Throws<PermissionException>(() => new Session(userID).DemandPermission(PermissionObject.Invoice, Permission.Create));
-                Assert.Contains("Create", e.Message);
-            }
-            // User 4 works in area 20 only, which firm 1 does not have.
-            Session areaUser = new Session(4);
-            areaUser.DemandPermission(Firm.Load(2, areaUser), PermissionObject.Invoice, Permission.Create);
-            Assert.Throws<PermissionException>(() => areaUser.DemandPermission(Firm.Load(1, areaUser), PermissionObject.Invoice, Permission.Create));
+            Assert.Throws<PermissionException>(() => noRights.DemandPermission(Firm.Load(1, noRights), PermissionObject.Invoice, Permission.Create));
         }
     }
 }

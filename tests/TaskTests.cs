@@ -9,15 +9,16 @@ using Xunit;
 
 namespace QuaneRen.MP2003.Documents.Tests
 {
-    /// <summary>J10 tasks on an expenditure, J11 importing task results into it.</summary>
-    public class TaskTests : IClassFixture<DatabaseFixture>
+    /// <summary>Tasks on an expenditure, and importing task results into it.</summary>
+    public class TaskTests : SessionOwner, IClassFixture<DatabaseFixture>
     {
         private readonly DatabaseFixture db;
-        private readonly Session session = new Session(1);
+        private readonly Session session;
 
         public TaskTests(DatabaseFixture db)
         {
             this.db = db;
+            session = Open(1);
             db.Sql("INSERT INTO SAUSER VALUES (1000, 1, 'Picker', 1, 0, 0), (1001, 1, 'Manager', 1, 0, 0) ON CONFLICT DO NOTHING");
         }
 
@@ -66,7 +67,7 @@ namespace QuaneRen.MP2003.Documents.Tests
             task.Save();
 
             Assert.Equal(exp.DocID, db.Sql("SELECT PARENTDOCID FROM LOCALDOC WHERE DOCID = $1", doc.DocID));
-            Task loaded = Task.Load(task.TaskDocumentID, true, new Session(1));
+            Task loaded = Task.Load(task.TaskDocumentID, true, Open(1));
             Assert.Equal((1000, "Picker", 1, TaskStatus.Initial), (loaded.TaskUserID, loaded.TaskUserFullName, loaded.TaskAuthorID, loaded.Status));
             Assert.Equal("EXT" + exp.DocNumber + " - " + doc.DocNumber, loaded.TaskCode);
             Assert.Equal(1, Assert.Single(loaded.TaskDocument.DocumentItems).PackID);
@@ -79,7 +80,7 @@ namespace QuaneRen.MP2003.Documents.Tests
         {
             int id = NewTask(NewExpenditure(), true).TaskDocumentID;
             // A manager is neither the task's user nor its author.
-            Task.Load(id, false, new Session(1001)).FinishTask();
+            Task.Load(id, false, Open(1001)).FinishTask();
             Assert.Equal(TaskStatus.Finished, Task.Load(id, false, session).Status);
             Task.Load(id, false, session).MarkDeleted();
             Assert.Equal(1, Stored("DELFLAG", id));

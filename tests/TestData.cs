@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using QuaneRen.MP2003.Documents.Domain;
 using QuaneRen.MP2003.Documents.Gateways;
 using QuaneRen.MP2003.Documents.Services;
@@ -29,6 +30,28 @@ namespace QuaneRen.MP2003.Documents.Tests
             doc.SArea = SArea.Load(10, session);
             doc.DocNumber = Document.CreateDocumentNumber(session, doc.Firm, type, doc.DocDate);
             return doc;
+        }
+    }
+
+    /// <summary>
+    /// Base of the test classes: the sessions a test opens through Open are closed after it.
+    /// </summary>
+    public abstract class SessionOwner : IDisposable
+    {
+        private readonly List<Session> sessions = new List<Session>();
+
+        /// <summary>A session of the user; with no user, the system session.</summary>
+        protected Session Open(int? userID = null)
+        {
+            Session session = userID.HasValue ? new Session(userID.Value) : new Session(true, true);
+            sessions.Add(session);
+            return session;
+        }
+
+        public void Dispose()
+        {
+            foreach (Session session in sessions)
+                session.Close();
         }
     }
 }

@@ -95,7 +95,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
             public bool IsPARENTGRPIDNull() { return IsNull("PARENTGRPID"); }
             public void SetPARENTGRPIDNull() { this["PARENTGRPID"] = DBNull.Value; }
 
-            public bool IsOFFERIDNull() { return IsNull("OFFERID"); }
             public void SetOFFERIDNull() { this["OFFERID"] = DBNull.Value; }
         }
 
@@ -223,17 +222,13 @@ namespace QuaneRen.MP2003.Documents.Gateways
             public bool IsBARCIDNull() { return IsNull("BARCID"); }
             public void SetBARCIDNull() { this["BARCID"] = DBNull.Value; }
 
-            public bool IsTAREIDNull() { return IsNull("TAREID"); }
             public void SetTAREIDNull() { this["TAREID"] = DBNull.Value; }
 
-            public bool IsOFFERIDNull() { return IsNull("OFFERID"); }
             public void SetOFFERIDNull() { this["OFFERID"] = DBNull.Value; }
 
-            public bool IsPROPERTYGRPIDNull() { return IsNull("PROPERTYGRPID"); }
             public void SetPROPERTYGRPIDNull() { this["PROPERTYGRPID"] = DBNull.Value; }
 
             public bool IsPACKNAMENull() { return IsNull("PACKNAME"); }
-            public void SetPACKNAMENull() { this["PACKNAME"] = DBNull.Value; }
         }
 
         #endregion
@@ -256,9 +251,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 Columns.Add("PACKPRICE", typeof(decimal));
                 Columns.Add("PACKMINPRICE", typeof(decimal));
             }
-
-            /// <summary>Creates a new detached PACKPRC row.</summary>
-            public PACKPRCRow NewPACKPRCRow() { return (PACKPRCRow)NewRow(); }
 
             /// <summary>Builds the typed row behind NewRow.</summary>
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
@@ -303,9 +295,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 Columns.Add("DELFLAG", typeof(int));
                 Columns.Add("UPDATENUM", typeof(int));
             }
-
-            /// <summary>Creates a new detached EXBARC row.</summary>
-            public EXBARCRow NewEXBARCRow() { return (EXBARCRow)NewRow(); }
 
             /// <summary>Builds the typed row behind NewRow.</summary>
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)

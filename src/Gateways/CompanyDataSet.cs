@@ -53,9 +53,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 Columns.Add("SAREACONTROL", typeof(int));
             }
 
-            /// <summary>Creates a new detached SAUSER row.</summary>
-            public SAUSERRow NewSAUSERRow() { return (SAUSERRow)NewRow(); }
-
             /// <summary>Builds the typed row behind NewRow.</summary>
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
             {
@@ -102,9 +99,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 Columns.Add("SAUSERPVGVALUE", typeof(int));
                 PrimaryKey = new DataColumn[] { Columns["SAUSERPVGKEY"], Columns["SAUSERPROFILEID"] };
             }
-
-            /// <summary>Creates a new detached SAUSERPVG row.</summary>
-            public SAUSERPVGRow NewSAUSERPVGRow() { return (SAUSERPVGRow)NewRow(); }
 
             /// <summary>Finds the row by its primary key; null when absent.</summary>
             public SAUSERPVGRow FindBySAUSERPVGKEYSAUSERPROFILEID(int pvgKey, int profileID)

@@ -113,7 +113,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
             public bool IsSAREAIDNull() { return IsNull("SAREAID"); }
             public void SetSAREAIDNull() { this["SAREAID"] = DBNull.Value; }
 
-            public bool IsBLOCKSAUSERIDNull() { return IsNull("BLOCKSAUSERID"); }
             public void SetBLOCKSAUSERIDNull() { this["BLOCKSAUSERID"] = DBNull.Value; }
         }
 
@@ -252,58 +251,23 @@ namespace QuaneRen.MP2003.Documents.Gateways
             public string BARCODE { get { return (string)this["BARCODE"]; } set { this["BARCODE"] = value; } }
 
             public bool IsARTIDNull() { return IsNull("ARTID"); }
-            public void SetARTIDNull() { this["ARTID"] = DBNull.Value; }
-
             public bool IsARTCODENull() { return IsNull("ARTCODE"); }
-            public void SetARTCODENull() { this["ARTCODE"] = DBNull.Value; }
-
             public bool IsPACKIDNull() { return IsNull("PACKID"); }
-            public void SetPACKIDNull() { this["PACKID"] = DBNull.Value; }
-
             public bool IsARTNAMENull() { return IsNull("ARTNAME"); }
-            public void SetARTNAMENull() { this["ARTNAME"] = DBNull.Value; }
-
             public bool IsPACKNAMENull() { return IsNull("PACKNAME"); }
-            public void SetPACKNAMENull() { this["PACKNAME"] = DBNull.Value; }
-
             public bool IsQUANTMASKNull() { return IsNull("QUANTMASK"); }
-            public void SetQUANTMASKNull() { this["QUANTMASK"] = DBNull.Value; }
-
             public bool IsPACKDTYPENull() { return IsNull("PACKDTYPE"); }
-            public void SetPACKDTYPENull() { this["PACKDTYPE"] = DBNull.Value; }
-
             public bool IsUNITIDNull() { return IsNull("UNITID"); }
-            public void SetUNITIDNull() { this["UNITID"] = DBNull.Value; }
-
             public bool IsUNITNAMENull() { return IsNull("UNITNAME"); }
-            public void SetUNITNAMENull() { this["UNITNAME"] = DBNull.Value; }
-
             public bool IsTAXGRPRATENull() { return IsNull("TAXGRPRATE"); }
-            public void SetTAXGRPRATENull() { this["TAXGRPRATE"] = DBNull.Value; }
-
             public bool IsQUANTITYNull() { return IsNull("QUANTITY"); }
-            public void SetQUANTITYNull() { this["QUANTITY"] = DBNull.Value; }
-
             public bool IsEXPECTEDQUANTITYNull() { return IsNull("EXPECTEDQUANTITY"); }
-            public void SetEXPECTEDQUANTITYNull() { this["EXPECTEDQUANTITY"] = DBNull.Value; }
-
             public bool IsPRICENull() { return IsNull("PRICE"); }
-            public void SetPRICENull() { this["PRICE"] = DBNull.Value; }
-
             public bool IsPRICEVATNull() { return IsNull("PRICEVAT"); }
-            public void SetPRICEVATNull() { this["PRICEVAT"] = DBNull.Value; }
-
             public bool IsITEMSUMNull() { return IsNull("ITEMSUM"); }
-            public void SetITEMSUMNull() { this["ITEMSUM"] = DBNull.Value; }
-
             public bool IsITEMSUMVATNull() { return IsNull("ITEMSUMVAT"); }
-            public void SetITEMSUMVATNull() { this["ITEMSUMVAT"] = DBNull.Value; }
-
             public bool IsDISCSUMNull() { return IsNull("DISCSUM"); }
-            public void SetDISCSUMNull() { this["DISCSUM"] = DBNull.Value; }
-
             public bool IsBARCODENull() { return IsNull("BARCODE"); }
-            public void SetBARCODENull() { this["BARCODE"] = DBNull.Value; }
         }
 
         #endregion
@@ -332,9 +296,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 Columns.Add("DELFLAG", typeof(int));
                 Columns.Add("UPDATENUM", typeof(int));
             }
-
-            /// <summary>Creates a new detached DOC row.</summary>
-            public DOCRow NewDOCRow() { return (DOCRow)NewRow(); }
 
             /// <summary>Builds the typed row behind NewRow.</summary>
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
@@ -388,9 +349,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 Columns.Add("DELFLAG", typeof(int));
                 Columns.Add("UPDATENUM", typeof(int));
             }
-
-            /// <summary>Creates a new detached DOCHEADER row.</summary>
-            public DOCHEADERRow NewDOCHEADERRow() { return (DOCHEADERRow)NewRow(); }
 
             /// <summary>Builds the typed row behind NewRow.</summary>
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
@@ -457,9 +415,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 Columns.Add("UPDATENUM", typeof(int));
             }
 
-            /// <summary>Creates a new detached DOCITEMS row.</summary>
-            public DOCITEMSRow NewDOCITEMSRow() { return (DOCITEMSRow)NewRow(); }
-
             /// <summary>Builds the typed row behind NewRow.</summary>
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
             {
@@ -523,9 +478,6 @@ namespace QuaneRen.MP2003.Documents.Gateways
                 Columns.Add("TASKDATE", typeof(string));
                 Columns.Add("TASKSTATUS", typeof(int));
             }
-
-            /// <summary>Creates a new detached TASK row.</summary>
-            public TASKRow NewTASKRow() { return (TASKRow)NewRow(); }
 
             /// <summary>Builds the typed row behind NewRow.</summary>
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)

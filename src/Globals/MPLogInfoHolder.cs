@@ -22,9 +22,6 @@ namespace QuaneRen.Globals
             return new MPLogInfoHolder(eventCode, userID);
         }
 
-        /// <summary>Event code.</summary>
-        public int EventCode { get { return eventCode; } }
-
         /// <summary>User ID.</summary>
         public int UserID { get { return userID; } }
 
