@@ -86,7 +86,7 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 			catch (Exception e)
 			{
-				Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documents, session.CurUser.UserID));
+				Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documents, ReferenceHelper.CurUserID(session)));
 				throw;
 			}
 		}
@@ -167,7 +167,7 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 			catch (Exception e)
 			{
-				Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documents, session.CurUser.UserID));
+				Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documents, ReferenceHelper.CurUserID(session)));
 				throw;
 			}
 		}
@@ -241,7 +241,7 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 			catch (Exception e)
 			{
-				Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documents, session.CurUser.UserID));
+				Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documents, ReferenceHelper.CurUserID(session)));
 				throw;
 			}
 		}

@@ -119,8 +119,9 @@ namespace QuaneRen.MP2003.Documents.Domain {
 				throw new ArgumentNullException( CultureStrings.SessionIsNull );
 
 			EnviromentGateway enviroment = new EnviromentGateway( session.DataProvider );
-			// A missing system number becomes 0, since Convert.ToInt32 maps null to 0.
-			return Convert.ToInt32( enviroment.GetMDSParameter( SyncConst.MDSCfg.SystemIDKey ) );
+			object value = enviroment.GetMDSParameter( SyncConst.MDSCfg.SystemIDKey );
+			// A missing system number, or one stored as null, becomes 0.
+			return value is DBNull ? 0 : Convert.ToInt32( value );
 		}
 
 		private static bool LoadOverrideDocNumPrefix( Session session ) {

@@ -766,25 +766,11 @@ namespace QuaneRen.MP2003.Documents.Domain
       { 
         // When the document does not support or request the check, no difference is ever reported.
         if (CheckQuantityDifference == false) return false;
-        // A positive difference means the expected quantity is larger than the actual one. It is
-        // compared with the Low bounds first, then negated and compared with the Hi bounds.
+        // A positive difference means the expected quantity is larger than the actual one (a
+        // shortage). It is compared with the Hi (shortage) bounds first, then negated and compared
+        // with the Low (surplus) bounds.
         int diff = PackExpectedQuantity.Amount - PackQuantity.Amount;
         // Integer packs use the plain bounds. Any other type uses the partial (weight) bounds.
-        if (PackDType == Quantity.QuantityTypes.Integer)
-        {
-          if (diff > LowDifferenceBound)
-          {
-            return true;
-          }
-        } 
-        else
-        {
-          if (diff > LowPartialDifferenceBound) 
-          {
-            return true;
-          }
-        }
-        diff = - diff;
         if (PackDType == Quantity.QuantityTypes.Integer)
         {
           if (diff > HiDifferenceBound)
@@ -795,6 +781,21 @@ namespace QuaneRen.MP2003.Documents.Domain
         else
         {
           if (diff > HiPartialDifferenceBound) 
+          {
+            return true;
+          }
+        }
+        diff = - diff;
+        if (PackDType == Quantity.QuantityTypes.Integer)
+        {
+          if (diff > LowDifferenceBound)
+          {
+            return true;
+          }
+        } 
+        else
+        {
+          if (diff > LowPartialDifferenceBound) 
           {
             return true;
           }

@@ -101,8 +101,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         public static Grp Find(int grpID, Session session)
         {
             // Any exception, including the ArgumentNullException for a missing session, is logged
-            // and rethrown. For a null session, though, the logging call reads session.CurUser
-            // first.
+            // and rethrown.
             try
             {
                 if (session == null)
@@ -138,7 +137,7 @@ namespace QuaneRen.MP2003.Documents.Domain
             catch (Exception ex)
             {
                 Log.Write(ex,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Error, session.CurUser.UserID));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Error, ReferenceHelper.CurUserID(session)));
                 throw;
             }
         }
@@ -267,7 +266,7 @@ namespace QuaneRen.MP2003.Documents.Domain
             catch (Exception ex)
             {
                 Log.Write(ex,
-                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Error, session.CurUser.UserID));
+                    MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Error, ReferenceHelper.CurUserID(session)));
                 throw;
             }
         }

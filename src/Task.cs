@@ -514,8 +514,9 @@ namespace QuaneRen.MP2003.Documents.Domain
 
 				// Check state transition
 				TaskStatus target = TaskStatus.Finished;
-				// An imported task cannot move to Finished; the state change is refused.
-				if(this.Status == TaskStatus.Imported)
+				// A closed task cannot move to Finished; the state change is refused. An imported
+				// task, the normal case, can.
+				if(this.Status == TaskStatus.Closed)
 				{
 					throw new DocumentException(
 						string.Format(

@@ -100,7 +100,7 @@ namespace QuaneRen.MP2003.Documents.Domain
             }
             catch (Exception e)
             {
-                Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, session.CurUser.UserID));
+                Log.Write(e, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.CANNOT_LOAD_DOCUMENT, ReferenceHelper.CurUserID(session)));
                 throw;
             }
         }

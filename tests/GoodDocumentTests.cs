@@ -152,6 +152,27 @@ namespace QuaneRen.MP2003.Documents.Tests
             GoodItem invoiceItem = Add(NewInvoice("1"), 1, 5);
             invoiceItem.PackExpectedQuantity = Q(invoiceItem, 9);
             Assert.False(invoiceItem.HasQuantityDifference);
+
+            // A surplus bound of 2 lets 5 counted against 3 expected pass; a shortage of 1 counts.
+            GoodItem counted = Add(new SurplusTolerantInventory(session), 1, 5);
+            counted.PackExpectedQuantity = Q(counted, 3);
+            Assert.False(counted.HasQuantityDifference);
+            counted.PackExpectedQuantity = Q(counted, 6);
+            Assert.True(counted.HasQuantityDifference);
+        }
+
+        /// <summary>An inventory that allows a surplus of two whole units and no shortage.</summary>
+        private class SurplusTolerantInventory : Inventory, IQuantityDifferenceSupport
+        {
+            public SurplusTolerantInventory(Session session)
+                : base(DomainDocumentHelper.CreateNewDocument(DocumentType.ReceiptInventory, session), true, session)
+            {
+            }
+
+            int IQuantityDifferenceSupport.LowDifferenceBound
+            {
+                get { return 2; }
+            }
         }
 
         [Fact]

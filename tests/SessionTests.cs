@@ -20,12 +20,14 @@ namespace QuaneRen.MP2003.Documents.Tests
         }
 
         [Fact]
-        public void SystemSessionReadsDefaultCurrency()
+        public void SystemSessionReadsDefaults()
         {
+            db.Sql("INSERT INTO MDSCFG VALUES ('SYSTEMID', NULL)");
             Session session = Open();
             Assert.True(session.CurUser.IsSystemUser);
             Assert.Equal("грн", session.EnviromentSettings.CurrencyName);
             Assert.True(session.EnviromentSettings.SupportAllSArea);
+            Assert.Equal(0, session.EnviromentSettings.SystemID);
         }
 
         [Fact]

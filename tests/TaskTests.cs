@@ -79,6 +79,7 @@ namespace QuaneRen.MP2003.Documents.Tests
         public void LoadedTaskIsFinishedMarkedDeletedAndDeleted()
         {
             int id = NewTask(NewExpenditure(), true).TaskDocumentID;
+            DomainDocumentHelper.SetTaskStatus(TaskDocument.Load(id, false, session), TaskStatus.Imported, session);
             // A manager is neither the task's user nor its author.
             Task.Load(id, false, Open(1001)).FinishTask();
             Assert.Equal(TaskStatus.Finished, Task.Load(id, false, session).Status);
@@ -90,15 +91,13 @@ namespace QuaneRen.MP2003.Documents.Tests
         }
 
         [Fact]
-        public void ImportedTaskBlocksNewTasksAndCannotBeFinished()
+        public void ImportedTaskBlocksNewTasks()
         {
             Expenditure exp = NewExpenditure();
             Task task = NewTask(exp, false);
             DomainDocumentHelper.SetTaskStatus(task.TaskDocument, TaskStatus.Imported, session);
             Exception e = Assert.Throws<DocumentException>(() => Task.Create(exp, false, session.CurUser, session));
             Assert.Equal(CultureStrings.ErrTaskCreateHasImportedTask, e.Message);
-            e = Assert.Throws<DocumentException>(() => Task.Load(task.TaskDocumentID, false, session).FinishTask());
-            Assert.Equal(string.Format(CultureStrings.TaskStatusChange, TaskStatus.Imported, TaskStatus.Finished), e.Message);
             // A deleted imported task blocks nothing.
             task.MarkDeleted();
             Task.Create(exp, false, session.CurUser, session);
