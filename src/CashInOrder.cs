@@ -48,12 +48,12 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 			catch (NotFoundException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				throw;
 			}
 			catch (PermissionException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				throw;
 			}
 			catch (Exception e)

@@ -42,14 +42,14 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 			catch (NotFoundException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				// A bare throw keeps the original stack trace. Not-found and permission failures
 				// are logged at Error level, everything else with the default call.
 				throw;
 			}
 			catch (PermissionException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				throw;
 			}
 			catch (Exception e)
@@ -76,12 +76,12 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 			catch (NotFoundException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				throw;
 			}
 			catch (PermissionException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				throw;
 			}
 			catch (Exception e)
@@ -157,12 +157,12 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 			catch (NotFoundException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				throw;
 			}
 			catch (PermissionException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				throw;
 			}
 			catch (Exception e)
@@ -231,12 +231,12 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 			catch (NotFoundException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				throw;
 			}
 			catch (PermissionException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, session.CurUser.UserID));
 				throw;
 			}
 			catch (Exception e)
@@ -296,7 +296,7 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 			catch (PermissionException e)
 			{
-				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, Session.CurUser.UserID));
+				Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, Session.CurUser.UserID));
 				throw;
 			}
 			catch (Exception e)

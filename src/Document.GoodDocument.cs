@@ -218,7 +218,7 @@ namespace QuaneRen.MP2003.Documents.Domain
             }
             catch (PermissionException e)
             {
-                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.Documentss, Session.CurUser.UserID));
+                Log.Write(e, Log.MessageType.Error, MPLogInfoHolder.GetLogInfo(LogEventCodes.DocManager.DocumentsAccessDenied, Session.CurUser.UserID));
                 throw;
             }
             catch (Exception e)

@@ -55,9 +55,9 @@ namespace QuaneRen.MP2003.Documents.Domain {
                     return ExpenditureRefund.Load(docID, loadItems, session);
                 // Cash orders are built without the items flag, so loadItems has no effect for
                 // them.
-                case DocumentType.RRO: //кассовый ордер (приходный)
+                case DocumentType.CashInOrder: //кассовый ордер (приходный)
                     return CashInOrder.Load(docID, session);
-                case DocumentType.CEO: //кассовый ордер (расходный)
+                case DocumentType.CashOutOrder: //кассовый ордер (расходный)
                     return CashOutOrder.Load(docID, session);
                 default:
                     throw new ArgumentException(String.Format(CultureStrings.DocInstanceCreate, docType.ToString()));
@@ -110,9 +110,9 @@ namespace QuaneRen.MP2003.Documents.Domain {
                     return new ExpenditureRefund(dataSet, itemsLoaded, session);
                 case DocumentType.TaxBill: //Голубой счет
                     return new TaxBill(dataSet, itemsLoaded, session);
-                case DocumentType.RRO: //кассовый ордер (приходный)
+                case DocumentType.CashInOrder: //кассовый ордер (приходный)
                     return new CashInOrder(dataSet, session);
-                case DocumentType.CEO: //кассовый ордер (расходный)
+                case DocumentType.CashOutOrder: //кассовый ордер (расходный)
                     return new CashOutOrder(dataSet, session);
                 default:
                     throw new ArgumentException(string.Format(CultureStrings.DocInstanceCreate, docType.ToString()));

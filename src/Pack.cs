@@ -211,10 +211,10 @@ namespace QuaneRen.MP2003.Documents.Domain {
                             // accepted, so an article's other packs are ignored.
                             if (barc == pack.Barc) {
                                 Globals.Units.Quantity q;
-                                // For type F the embedded quantity is taken in thousandths, so
+                                // For a Float pack the embedded quantity is taken in thousandths, so
                                 // quant 1250 becomes 1.250. For other types it is used as a whole
                                 // count, so 1250 stays 1250.
-                                if (pack.PackDType == Globals.Units.Quantity.QuantityTypes.F) 
+                                if (pack.PackDType == Globals.Units.Quantity.QuantityTypes.Float)
                                     q = new Globals.Units.Quantity((decimal)quant / 1000, pack.PackDType, pack.QuantMask);
                                 else
                                     q = new Globals.Units.Quantity((decimal)quant, pack.PackDType, pack.QuantMask);

@@ -781,7 +781,7 @@ namespace QuaneRen.MP2003.Documents.Domain
 				{
 					// With checkDeleted set, only documents not marked deleted count; without it
 					// the filter leaves the delete flag open.
-					docFilter.Delflag = DocumentFilter.DelflagStatus.False;
+					docFilter.Delflag = DocumentFilter.DelflagStatus.OnlyActive;
 				}
 				DataTable docTable = gateway.FindDocuments(docFilter);
 				if(docTable.Rows.Count == 0)

@@ -20,9 +20,7 @@ namespace QuaneRen.MP2003.Documents.Gateways
             /// <summary>Only documents not marked deleted.</summary>
             OnlyActive = 1,
             /// <summary>Only documents marked deleted.</summary>
-            OnlyDeleted = 2,
-            /// <summary>Same as OnlyActive: the delete mark is false.</summary>
-            False = OnlyActive
+            OnlyDeleted = 2
         }
 
         #region Properties

@@ -20,7 +20,7 @@ namespace QuaneRen.Globals
             public const int AccessDenied = 2004;
             public const int DOC = 2005;
             public const int Documents = 2006;
-            public const int Documentss = 2007;
+            public const int DocumentsAccessDenied = 2007;
             public const int CANNOT_CREATE_NEW_DOC = 2008;
             public const int CANNOT_LOAD_DOCUMENT = 2009;
             public const int UnableToLoadDocument = 2010;

@@ -80,9 +80,7 @@ namespace QuaneRen.MP2003.Globals
         ExpenditureRefund = 13,
         ExpenditureReturn = 14,
         CashInOrder = 15,
-        RRO = CashInOrder,
         CashOutOrder = 16,
-        CEO = CashOutOrder,
         /// <summary>Task document of an expenditure (RequestPaymentOrder).</summary>
         ExpenditureTask = 17
     }

@@ -15,8 +15,7 @@ namespace QuaneRen.Globals.Units
         public enum QuantityTypes
         {
             Integer = 1,
-            Float = 2,
-            F = Float
+            Float = 2
         }
 
         /// <summary>Digits shown after the point.</summary>
