@@ -394,9 +394,9 @@ namespace QuaneRen.MP2003.Documents.Domain
                     if (IsHeaderValueEmpty(DocumentHeaderKey.ParentDocID))
                         return null;
 
-                    int pardocID = Convert.ToInt32(GetHeaderValue(DocumentHeaderKey.ParentDocID));
+                    int parentDocID = Convert.ToInt32(GetHeaderValue(DocumentHeaderKey.ParentDocID));
 
-                    parentDoc = DomainDocumentHelper.Load(pardocID, false, Session);
+                    parentDoc = DomainDocumentHelper.Load(parentDocID, false, Session);
                     return parentDoc;
                 }
                 catch (Exception e)
@@ -538,12 +538,12 @@ namespace QuaneRen.MP2003.Documents.Domain
 					}
 				}			 
 
-				DocumentDataSet secondValueSet = new DocumentDataSet();
+				DocumentDataSet copy = new DocumentDataSet();
 
-				DocumentDataSet.LOCALDOCRow locDocCopy = (DocumentDataSet.LOCALDOCRow)secondValueSet.LOCALDOC.NewRow();
+				DocumentDataSet.LOCALDOCRow locDocCopy = (DocumentDataSet.LOCALDOCRow)copy.LOCALDOC.NewRow();
 				// Columns are copied by position, so LOCALDOC in the new dataset must keep the
 				// same column order as localDoc.
-				for (int i=0; i<secondValueSet.LOCALDOC.Columns.Count; i++)
+				for (int i=0; i<copy.LOCALDOC.Columns.Count; i++)
 				{
 					locDocCopy[i] = this.localDoc[i];
 				}
@@ -558,11 +558,11 @@ namespace QuaneRen.MP2003.Documents.Domain
 				{
 					locDocCopy[SyncConst.LocalDoc.DocStatus] = (int)DocumentStatus.Closed;
 				}
-				secondValueSet.LOCALDOC.Rows.Add(locDocCopy);
+				copy.LOCALDOC.Rows.Add(locDocCopy);
 
 				foreach (DataRow modifiedRow in this.localDocHeader.Rows)
 				{
-					DocumentDataSet.LOCALDOCHEADERRow headerCopy = (DocumentDataSet.LOCALDOCHEADERRow)secondValueSet.LOCALDOCHEADER.NewRow();
+					DocumentDataSet.LOCALDOCHEADERRow headerCopy = (DocumentDataSet.LOCALDOCHEADERRow)copy.LOCALDOCHEADER.NewRow();
 					DocumentHeaderKey headerKey = (DocumentHeaderKey)Convert.ToInt32(modifiedRow[SyncConst.LocalDocHeader.FieldKey]);
 					if (NeedToSave(headerKey))
 					{
@@ -570,7 +570,7 @@ namespace QuaneRen.MP2003.Documents.Domain
 						{
 							headerCopy[i] = modifiedRow[i];
 						}
-						secondValueSet.LOCALDOCHEADER.Rows.Add(headerCopy);
+						copy.LOCALDOCHEADER.Rows.Add(headerCopy);
 					}
 				}
 
@@ -581,38 +581,38 @@ namespace QuaneRen.MP2003.Documents.Domain
 				if (close)
 				{
 					// подготовим данные дл€ объÓединенной таблицы
-					int curSystem = Session.EnviromentSettings.SystemID;
+					int systemID = Session.EnviromentSettings.SystemID;
 
 					foreach (DocumentDataSet.LOCALDOCHEADERRow headerRow in this.localDocHeader.Rows)
 					{
-						DocumentDataSet.DOCHEADERRow docHeaderCopy = (DocumentDataSet.DOCHEADERRow)secondValueSet.DOCHEADER.NewRow();
+						DocumentDataSet.DOCHEADERRow docHeaderCopy = (DocumentDataSet.DOCHEADERRow)copy.DOCHEADER.NewRow();
 						DocumentHeaderKey headerKey = (DocumentHeaderKey)Convert.ToInt32(headerRow[SyncConst.LocalDocHeader.FieldKey]);
 						if (NeedToExport(headerKey))
 						{
 							docHeaderCopy.SAREAID = this.SArea.SAreaID;
-							docHeaderCopy.SYSTEMID = curSystem;
+							docHeaderCopy.SYSTEMID = systemID;
 							docHeaderCopy.DOCID = this.DocID;
 							docHeaderCopy.FIELDKEY = Convert.ToInt32(headerRow[SyncConst.LocalDocHeader.FieldKey]);
 							docHeaderCopy.FIELDVALUE = headerRow[SyncConst.LocalDocHeader.FieldValue].ToString();
 							docHeaderCopy.DELFLAG = 0;
 							docHeaderCopy.UPDATENUM = 0;
-							secondValueSet.DOCHEADER.Rows.Add(docHeaderCopy);
+							copy.DOCHEADER.Rows.Add(docHeaderCopy);
 						}					
 					}
 
-					DocumentDataSet.DOCRow docCopy = (DocumentDataSet.DOCRow)secondValueSet.DOC.NewRow();
+					DocumentDataSet.DOCRow docCopy = (DocumentDataSet.DOCRow)copy.DOC.NewRow();
 					docCopy.SAREAID = this.SArea.SAreaID;
-					docCopy.SYSTEMID = curSystem;
+					docCopy.SYSTEMID = systemID;
 					docCopy.DOCID = this.DocID;
 					docCopy.DOCDATE = DateTimeHelper.ToLogDate(this.DocDate);
 					docCopy.DOCTYPE = (int)this.DocType;
 					docCopy.DOCNUM = this.DocNumber;
-					docCopy.HEADERQTY = secondValueSet.DOCHEADER.Rows.Count;
+					docCopy.HEADERQTY = copy.DOCHEADER.Rows.Count;
 					// A cash order has no item lines, so the item count is always 0.
 					docCopy.ITEMSQTY = 0;
 					docCopy.DELFLAG = 0;
 					docCopy.UPDATENUM = 0;
-					secondValueSet.DOC.Rows.Add(docCopy);
+					copy.DOC.Rows.Add(docCopy);
 				}
 
 				// A transaction the caller already opened is joined, not committed or rolled back
@@ -626,15 +626,15 @@ namespace QuaneRen.MP2003.Documents.Domain
 				// The uniqueness check runs after the write and inside the same transaction, so
 				// the just-saved row is among the results; throwing here rolls the save back only
 				// when this method opened the transaction.
-				GetGateway().SaveDocument(secondValueSet, false, close);
+				GetGateway().SaveDocument(copy, false, close);
 
 				// проверка на уникальность - БЕЗ ограничений по типам док-в 
 				int[] foundDocs = FindDocuments(this.DocNumber, this.Firm.FirmID, this.DocType, this.DocDate, false, Session);
-				foreach (int doc in foundDocs)
+				foreach (int foundDocID in foundDocs)
 				{
 					// Any match with a different DocID is a duplicate; the document's own ID is
 					// expected in the results and is skipped.
-					if (doc != this.DocID)
+					if (foundDocID != this.DocID)
 					{
 						throw new DocumentException(String.Format(CultureStrings.DocNumberAlreadyExists, this.DocNumber));
 					}

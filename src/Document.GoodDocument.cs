@@ -59,10 +59,10 @@ namespace QuaneRen.MP2003.Documents.Domain
             {
                 // The item number is taken from the next free local DocItemNum, so numbers stay
                 // unique across documents, not just within this one.
-                int newDocitemID = DomainDocumentHelper.GetNextID(SyncConst.LocalDocItems.TableName,
+                int newDocItemNum = DomainDocumentHelper.GetNextID(SyncConst.LocalDocItems.TableName,
                     SyncConst.LocalDocItems.DocItemNum, this.Session);
 
-                GoodItem item = new GoodItem(this, pack, newDocitemID);
+                GoodItem item = new GoodItem(this, pack, newDocItemNum);
                 return item;
             }
             catch (Exception ex)
@@ -706,7 +706,7 @@ namespace QuaneRen.MP2003.Documents.Domain
                         needToLoadDocItems = true;
                     }
 
-                    int retailerID = this.Session.EnviromentSettings.SystemID;
+                    int systemID = this.Session.EnviromentSettings.SystemID;
 
                     // формируем таблицу заголовков для экпорта
                     foreach (DocumentDataSet.LOCALDOCHEADERRow row in localDocHeader.Rows)
@@ -720,7 +720,7 @@ namespace QuaneRen.MP2003.Documents.Domain
                         if (NeedToExport(key))
                         {
                             export.SAREAID = SArea.SAreaID;
-                            export.SYSTEMID = retailerID;
+                            export.SYSTEMID = systemID;
                             export.DOCID = this.DocID;
                             export.FIELDKEY = Convert.ToInt32(row[SyncConst.LocalDocHeader.FieldKey]);
                             export.FIELDVALUE = row[SyncConst.LocalDocHeader.FieldValue].ToString();
@@ -732,7 +732,7 @@ namespace QuaneRen.MP2003.Documents.Domain
 
                     DocumentDataSet.DOCRow docExport = (DocumentDataSet.DOCRow)copy.DOC.NewRow();
                     docExport.SAREAID = SArea.SAreaID;
-                    docExport.SYSTEMID = retailerID;
+                    docExport.SYSTEMID = systemID;
                     docExport.DOCID = this.DocID;
                     docExport.DOCDATE = DateTimeHelper.ToLogDate(DocDate);
                     docExport.DOCTYPE = (int)DocType;
@@ -749,7 +749,7 @@ namespace QuaneRen.MP2003.Documents.Domain
                     {
                         DocumentDataSet.DOCITEMSRow row = (DocumentDataSet.DOCITEMSRow)copy.DOCITEMS.NewRow();
                         row.SAREAID = item.Document.SArea.SAreaID;
-                        row.SYSTEMID = retailerID;
+                        row.SYSTEMID = systemID;
                         row.DOCID  = item.DocID;
                         row.DOCITEMNUM = item.DocItemNum;
                         row.ARTID  = item.ArtID;
@@ -964,14 +964,14 @@ namespace QuaneRen.MP2003.Documents.Domain
                 Money itemSumVAT = new Money(Convert.ToDecimal(row[SyncConst.LocalDocItems.ItemSumVAT]));
                 // Per row, the discount is subtracted from the VAT sum. For example, SumVAT 120
                 // with discount 20 adds 100 to SumTotalVAT.
-                Money itemWOVAT = itemSumVAT - discountSum;
+                Money itemSumTotalVAT = itemSumVAT - discountSum;
 
                 sum += itemSum;
                 sumVAT += itemSumVAT;
                 // The total per row uses the same GoodItem formula as loaded items, so both ways
                 // of summing agree.
                 sumTotal += GoodItem.CalculateSumTotal(itemSum, discountSum, taxGrpRate);
-                sumTotalVAT += itemWOVAT;
+                sumTotalVAT += itemSumTotalVAT;
                 discount += discountSum;
             }
 

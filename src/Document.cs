@@ -884,11 +884,11 @@ namespace QuaneRen.MP2003.Documents.Domain
             {
                 try
                 {
-                    DocumentGateway.DocBlockInfo? DocBlockInfo = gateway.GetBlockingInfo(DocID);
+                    DocumentGateway.DocBlockInfo? blockInfo = gateway.GetBlockingInfo(DocID);
                     // No block info gives an empty string, while NotFoundException gives null.
                     // Callers must treat both as "not blocked".
-                    if (DocBlockInfo == null) return "";
-                    return ((DocumentGateway.DocBlockInfo)DocBlockInfo).mashineName;
+                    if (blockInfo == null) return "";
+                    return blockInfo.Value.mashineName;
                 }
                 catch (NotFoundException) // Не обрабатывается
                 {

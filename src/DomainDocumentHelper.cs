@@ -402,9 +402,9 @@ namespace QuaneRen.MP2003.Documents.Domain {
                     }
                     // The default level is passed as a fallback for packs without a price at
                     // prcLevel; it may be null, since only prcLevel is checked.
-                    Money? pri = pack.LoadPackPrice(prcLevel, defaultPrcLevel);
-                    if (pri.HasValue) {
-                        item.PriceVAT = pri.Value;
+                    Money? price = pack.LoadPackPrice(prcLevel, defaultPrcLevel);
+                    if (price.HasValue) {
+                        item.PriceVAT = price.Value;
                         continue;
                     }
                     item.PriceVAT = new Money(0);

@@ -813,9 +813,9 @@ namespace QuaneRen.MP2003.Documents.Domain
       {
 	          // Only documents implementing IQuantityDifferenceSupport supply bounds. For all
 	          // other documents, the bound is 0.
-	          IQuantityDifferenceSupport self = Document as IQuantityDifferenceSupport;
-	          if (self == null) return 0;
-	          return self.LowDifferenceBound;
+	          IQuantityDifferenceSupport support = Document as IQuantityDifferenceSupport;
+	          if (support == null) return 0;
+	          return support.LowDifferenceBound;
       }
     }
 
@@ -826,9 +826,9 @@ namespace QuaneRen.MP2003.Documents.Domain
     {
       get 
       {
-	          IQuantityDifferenceSupport self = Document as IQuantityDifferenceSupport;
-	          if (self == null) return 0;
-	          return self.LowPartialDifferenceBound;
+	          IQuantityDifferenceSupport support = Document as IQuantityDifferenceSupport;
+	          if (support == null) return 0;
+	          return support.LowPartialDifferenceBound;
       }
     }
       
@@ -839,9 +839,9 @@ namespace QuaneRen.MP2003.Documents.Domain
     {
       get 
       {
-	          IQuantityDifferenceSupport self = Document as IQuantityDifferenceSupport;
-	          if (self == null) return 0;
-	          return self.HiDifferenceBound;
+	          IQuantityDifferenceSupport support = Document as IQuantityDifferenceSupport;
+	          if (support == null) return 0;
+	          return support.HiDifferenceBound;
       }
     }
 
@@ -852,9 +852,9 @@ namespace QuaneRen.MP2003.Documents.Domain
     {
       get 
       {
-	          IQuantityDifferenceSupport self = Document as IQuantityDifferenceSupport;
-	          if (self == null) return 0;
-	          return self.HiPartialDifferenceBound;
+	          IQuantityDifferenceSupport support = Document as IQuantityDifferenceSupport;
+	          if (support == null) return 0;
+	          return support.HiPartialDifferenceBound;
       }
     }
 
@@ -865,9 +865,9 @@ namespace QuaneRen.MP2003.Documents.Domain
     {
       get 
       {
-	          IQuantityDifferenceSupport self = Document as IQuantityDifferenceSupport;
-	          if (self == null) return false;
-	          return self.CheckQuantityDifference;
+	          IQuantityDifferenceSupport support = Document as IQuantityDifferenceSupport;
+	          if (support == null) return false;
+	          return support.CheckQuantityDifference;
       }
     }
       #endregion

@@ -108,9 +108,9 @@ namespace QuaneRen.MP2003.Documents.Domain
                 {
                     throw new ArgumentNullException(CultureStrings.SessionIsNull);
                 }
-                GrpGateway gapGrp = new GrpGateway(session.DataProvider);
+                GrpGateway grpGateway = new GrpGateway(session.DataProvider);
                 ArticleDataSet.GRPDataTable dataTable = new ArticleDataSet.GRPDataTable();
-                gapGrp.LoadGrp(grpID, dataTable);
+                grpGateway.LoadGrp(grpID, dataTable);
                 // Returns null when no row comes back for the ID.
                 if (dataTable.Rows.Count == 0)
                 {
@@ -244,9 +244,9 @@ namespace QuaneRen.MP2003.Documents.Domain
                 {
                     throw new ArgumentNullException(CultureStrings.SessionIsNull);
                 }
-                GrpGateway gapGrp = new GrpGateway(session.DataProvider);
+                GrpGateway grpGateway = new GrpGateway(session.DataProvider);
                 ArticleDataSet.GRPDataTable dataTable = new ArticleDataSet.GRPDataTable();
-                gapGrp.LoadRootGrp(dataTable);
+                grpGateway.LoadRootGrp(dataTable);
                 // The rows are taken as given; unlike Find, the ancestor chain of each group is
                 // not checked here.
                 return ToGrp(dataTable, session);
@@ -287,9 +287,9 @@ namespace QuaneRen.MP2003.Documents.Domain
                 {
                     return (Grp[])Array.CreateInstance(typeof(Grp), 0);
                 }
-                GrpGateway gapGrp = new GrpGateway(Session.DataProvider);
+                GrpGateway grpGateway = new GrpGateway(Session.DataProvider);
                 ArticleDataSet.GRPDataTable dataTable = new ArticleDataSet.GRPDataTable();
-                gapGrp.LoadChildGrp(this.GrpID, dataTable);
+                grpGateway.LoadChildGrp(this.GrpID, dataTable);
                 return ToGrp(dataTable, Session);
             }
             catch (NotFoundException nf)
@@ -390,9 +390,9 @@ namespace QuaneRen.MP2003.Documents.Domain
                     // The Unknown group holds only the shared Unknown article.
                     return new Art[] { Art.CreateUnknownArt(Session) };
                 }
-                ArticleGateway artGap = new ArticleGateway(Session.DataProvider);
+                ArticleGateway artGateway = new ArticleGateway(Session.DataProvider);
                 ArticleDataSet.ARTDataTable table = new ArticleDataSet.ARTDataTable();
-                artGap.LoadGrpArt(GrpID, table);
+                artGateway.LoadGrpArt(GrpID, table);
                 // Gives one Art per returned row, in table order; an empty table gives an empty
                 // array.
                 Art[] retVal = new Art[table.Rows.Count];
@@ -455,7 +455,7 @@ namespace QuaneRen.MP2003.Documents.Domain
             {
                 throw new ArgumentNullException(CultureStrings.SessionIsNull);
             }
-            GrpGateway gapGrp = new GrpGateway(session.DataProvider);
+            GrpGateway grpGateway = new GrpGateway(session.DataProvider);
             ArticleDataSet.GRPDataTable dataTable = new ArticleDataSet.GRPDataTable();
             Hashtable tree = new Hashtable();
             while (true)
@@ -473,7 +473,7 @@ namespace QuaneRen.MP2003.Documents.Domain
                 tree[grpID] = 0;
                 // The same data table is refilled on every pass and only Rows[0] is read, so the
                 // code relies on the load returning the group just asked for.
-                gapGrp.LoadGrp(grpID, dataTable);
+                grpGateway.LoadGrp(grpID, dataTable);
                 if (dataTable.Rows.Count == 0)
                 {
                     return false;

@@ -103,9 +103,9 @@ namespace QuaneRen.MP2003.Documents.Domain
                 // variant, which uses the snapshot from construction.
                 SArea[] userSAreas = user.LoadSArea();
                 bool found = false;
-                foreach (SArea fa in userSAreas) {
-                    foreach (SArea ua in firmSAreas) {
-                        if (fa == ua) {
+                foreach (SArea ua in userSAreas) {
+                    foreach (SArea fa in firmSAreas) {
+                        if (ua == fa) {
                             found = true;
                             break;
                         }
@@ -187,9 +187,9 @@ namespace QuaneRen.MP2003.Documents.Domain
                 SArea[] firmSAreas = firm.LoadAliveSArea();
 
                 bool found = false;
-                foreach (SArea fa in userSAreas) {
-                    foreach (SArea ua in firmSAreas) {
-                        if (fa == ua) {
+                foreach (SArea ua in userSAreas) {
+                    foreach (SArea fa in firmSAreas) {
+                        if (ua == fa) {
                             found = true;
                             break;
                         }

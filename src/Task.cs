@@ -135,9 +135,9 @@ namespace QuaneRen.MP2003.Documents.Domain
 				Task[] existingTasks = LoadTasks(taskProvider, session);
 				// Only one live imported task is allowed per parent document; an imported task
 				// whose document is marked deleted does not block a new one.
-				foreach(Task tryTask in existingTasks)
+				foreach(Task existingTask in existingTasks)
 				{
-					if(tryTask.Status == TaskStatus.Imported && !tryTask.TaskDocument.MarkedDeleted)
+					if(existingTask.Status == TaskStatus.Imported && !existingTask.TaskDocument.MarkedDeleted)
 					{
 						throw new DocumentException(CultureStrings.ErrTaskCreateHasImportedTask);
 					}

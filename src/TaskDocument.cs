@@ -279,33 +279,33 @@ namespace QuaneRen.MP2003.Documents.Domain
         {
             // Each default is written only when the field is missing, so values on a loaded
             // document are kept.
-            DocumentHeaderKey e = DocumentHeaderKey.FIRM_TO_ID;
+            DocumentHeaderKey headerKey = DocumentHeaderKey.FIRM_TO_ID;
 
-            if (!IsHeaderFieldExists(e))
+            if (!IsHeaderFieldExists(headerKey))
             {
-                SetHeaderValue(e, System.DBNull.Value);
+                SetHeaderValue(headerKey, System.DBNull.Value);
             }
 
-            e = DocumentHeaderKey.DepartmentKey;
+            headerKey = DocumentHeaderKey.DepartmentKey;
 
-            if (!IsHeaderFieldExists(e))
+            if (!IsHeaderFieldExists(headerKey))
             {
-                SetHeaderValue(e, 0);
+                SetHeaderValue(headerKey, 0);
             }
 
-            e = DocumentHeaderKey.OperationTypeKey;
+            headerKey = DocumentHeaderKey.OperationTypeKey;
 
-            if (!IsHeaderFieldExists(e))
+            if (!IsHeaderFieldExists(headerKey))
             {
-                SetHeaderValue(e, 0);
+                SetHeaderValue(headerKey, 0);
             }
 
-            e = DocumentHeaderKey.IsDocGoodsListReadOnly;
+            headerKey = DocumentHeaderKey.IsDocGoodsListReadOnly;
 
-            if (!IsHeaderFieldExists(e))
+            if (!IsHeaderFieldExists(headerKey))
             {
                 // The default 1 means linked documents may change their goods list.
-                SetHeaderValue(e, 1);
+                SetHeaderValue(headerKey, 1);
             }
         }
 
