@@ -62,8 +62,7 @@ namespace QuaneRen.MP2003.Documents.Domain
                 int newDocItemNum = DomainDocumentHelper.GetNextID(SyncConst.LocalDocItems.TableName,
                     SyncConst.LocalDocItems.DocItemNum, this.Session);
 
-                GoodItem item = new GoodItem(this, pack, newDocItemNum);
-                return item;
+                return new GoodItem(this, pack, newDocItemNum);
             }
             catch (Exception ex)
             {
@@ -82,8 +81,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         {
             try
             {
-                GoodItem item = new GoodItem(this, row);
-                return item;
+                return new GoodItem(this, row);
             }
             catch (Exception ex)
             {
@@ -339,13 +337,12 @@ namespace QuaneRen.MP2003.Documents.Domain
         internal override void CheckInsert(DocumentItem item)
         {
             this.CheckItemDocument(item);
-            GoodItem curItem = (GoodItem)item;
             foreach (GoodItem docItem in DocumentItems)
             {
                 // A new item must not reuse the DocItemNum of any item already in the document.
-                if (docItem.DocItemNum == curItem.DocItemNum)
+                if (docItem.DocItemNum == item.DocItemNum)
                 {
-                    string msg = string.Format(CultureStrings.DocItemNumAlreadyExists, curItem.DocItemNum);
+                    string msg = string.Format(CultureStrings.DocItemNumAlreadyExists, item.DocItemNum);
                     throw new DocumentException(msg);
                 }
             }
@@ -354,14 +351,13 @@ namespace QuaneRen.MP2003.Documents.Domain
         internal override void CheckUpdate(DocumentItem item)
         {
             this.CheckItemDocument(item);
-            GoodItem curItem = (GoodItem)item;
             foreach (GoodItem docItem in DocumentItems)
             {
                 // On update the item itself is skipped by reference, so it may keep its own
                 // number. Any other item with the same number is a conflict.
-                if (!object.ReferenceEquals(docItem, item) && docItem.DocItemNum == curItem.DocItemNum)
+                if (!object.ReferenceEquals(docItem, item) && docItem.DocItemNum == item.DocItemNum)
                 {
-                    string msg = string.Format(CultureStrings.DocItemNumAlreadyExists, curItem.DocItemNum);
+                    string msg = string.Format(CultureStrings.DocItemNumAlreadyExists, item.DocItemNum);
                     throw new DocumentException(msg);
                 }
             }
@@ -761,15 +757,15 @@ namespace QuaneRen.MP2003.Documents.Domain
                         row.QUANTMASK = (int)item.QuantMask;
                         row.UNITID = item.UnitID;
                         row.UNITNAME = item.UnitName;
-                        // The tax rate, quantity and money values are cast to the export column
-                        // types. The tax rate is cast to int, so any fractional part is dropped.
+                        // The tax rate is cast to the int export column; quantity and money values
+                        // are written as they are.
                         row.TAXGRPRATE = (int)item.RealTaxGrpRate.Amount;
                         row.QUANTITY = item.PackQuantity.Amount;
-                        row.PRICE = (decimal)item.Price.Amount;
-                        row.PRICEVAT = (decimal)item.PriceVAT.Amount;
-                        row.ITEMSUM = (decimal)item.Sum.Amount;
-                        row.ITEMSUMVAT = (decimal)item.SumVAT.Amount;
-                        row.DISCSUM = (decimal)item.Discount.Amount;
+                        row.PRICE = item.Price.Amount;
+                        row.PRICEVAT = item.PriceVAT.Amount;
+                        row.ITEMSUM = item.Sum.Amount;
+                        row.ITEMSUMVAT = item.SumVAT.Amount;
+                        row.DISCSUM = item.Discount.Amount;
                         row.DELFLAG = 0;
                         row.UPDATENUM = 0;
                         copy.DOCITEMS.Rows.Add(row);

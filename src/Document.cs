@@ -937,7 +937,7 @@ namespace QuaneRen.MP2003.Documents.Domain
 						// 5, which gives "AB00000123". When count is zero or negative no zeros are
 						// added, and the number may then be longer than DocNumMaxLength.
 						int count = session.EnviromentSettings.DocNumMaxLength - 
-							session.EnviromentSettings.DocNumPrefix.Length - id.ToString().Length;
+							session.EnviromentSettings.DocNumPrefix.Length - id.Length;
 						if (count > 0) dynamicPart = new string('0', count);
 						id = session.EnviromentSettings.DocNumPrefix + dynamicPart + id;
 					}

@@ -31,7 +31,7 @@ namespace QuaneRen.MP2003.Documents.Domain
         private string artName = "";
         private string packName = "";
         private Quantity.QuantityTypes packDType = Quantity.QuantityTypes.Integer;
-        private Quantity.PartialTypes quantMask = 0;
+        private Quantity.PartialTypes quantMask = Quantity.PartialTypes.None;
         private int _UnitID;
         private string unitName = "";
         private Percent taxGrpRate = new Percent(0);
@@ -161,7 +161,6 @@ namespace QuaneRen.MP2003.Documents.Domain
             }
             KeyValuePair<Pack, Quantity>[] availPack = null;
             Quantity   quantity;
-            Money      price;
             if (Barcode.Length != 0)
             {
                 availPack = Pack.FindQuantityByBarcode(Barcode, Document.Session);
@@ -224,8 +223,7 @@ namespace QuaneRen.MP2003.Documents.Domain
             }
             // The current price is carried over, so the replaced item keeps the user's price while
             // ReplaceUnknown recalculates the sums for the new quantity.
-            price = Price;
-            return ReplaceUnknown(availPack[0].Key, quantity, price);
+            return ReplaceUnknown(availPack[0].Key, quantity, Price);
         }
 
         public bool ReplaceUnknown(Pack pack, Quantity quantity, Money price)

@@ -285,7 +285,7 @@ namespace QuaneRen.MP2003.Documents.Domain
                 // The Unknown group has no rows in the database, so it has no children.
                 if (IsUnknown)
                 {
-                    return (Grp[])Array.CreateInstance(typeof(Grp), 0);
+                    return new Grp[0];
                 }
                 GrpGateway grpGateway = new GrpGateway(Session.DataProvider);
                 ArticleDataSet.GRPDataTable dataTable = new ArticleDataSet.GRPDataTable();

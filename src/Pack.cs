@@ -307,8 +307,8 @@ namespace QuaneRen.MP2003.Documents.Domain {
                     row.SetPROPERTYGRPIDNull();
                     row.PACKNAME = CultureStrings.UnknownItemName;
                     row.PACKQUANT = 1;
-                    row.QUANTMASK = 0;
-                    row.PACKDTYPE = 1;
+                    row.QUANTMASK = (int)Globals.Units.Quantity.PartialTypes.None;
+                    row.PACKDTYPE = (int)Globals.Units.Quantity.QuantityTypes.Integer;
                     row.PACKSHELFLIFE = 0;
                     row.ISDEFAULT = 0;
                     row.DELFLAG = 0;

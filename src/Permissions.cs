@@ -29,14 +29,12 @@ namespace QuaneRen.MP2003.Documents.Domain
             this.user = user;
             gateway = new UserGateway(session.DataProvider);
 
-            CompanyDataSet.SAUSERPVGDataTable dirAllUserPvg = new CompanyDataSet.SAUSERPVGDataTable();
+            dirUserPvg = new CompanyDataSet.SAUSERPVGDataTable();
 
             // Every privilege row for the user is loaded once here, so the instance
             // CheckPermission methods never touch the database. Rights granted after construction
             // are not visible to this object.
-            if(!user.IsGuest && !user.IsSystemUser) gateway.LoadAllUserPvg(user.UserID, dirAllUserPvg);
-
-            dirUserPvg = dirAllUserPvg;
+            if(!user.IsGuest && !user.IsSystemUser) gateway.LoadAllUserPvg(user.UserID, dirUserPvg);
 
             if (!user.IsGuest && !user.IsSystemUser)
             {

@@ -143,7 +143,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 					}
 				}
 
-				TaskGateway taskGateway = new TaskGateway(session.DataProvider);
 				TaskDocument taskDocument = TaskDocument.Create(
 					taskProvider, copyItems, session);
 				DocumentDataSet.TASKRow taskRow = (DocumentDataSet.TASKRow)new DocumentDataSet().TASK.NewRow();
@@ -391,12 +390,11 @@ namespace QuaneRen.MP2003.Documents.Domain
 			{
 				// The code joins the type prefix and the parent number, then a dash and the task
 				// document's own number.
-				string taskCode = String.Format(
+				return String.Format(
 					"{0}{1} - {2}",
 					this.TaskDocument.DocTypePrefix,
 					this.TaskDocument.ParentDocument.DocNumber,
 					this.TaskDocument.DocNumber);
-				return taskCode;
 			}
 		}
 
@@ -774,7 +772,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 				}
 
 				DocumentGateway gateway = new DocumentGateway(session.DataProvider);
-				DocumentDataSet docDataSet = new DocumentDataSet();
 				DocumentFilter docFilter = new DocumentFilter();
 				docFilter.DocNumber = docNumber;
 				if(checkDeleted)

@@ -1,8 +1,6 @@
 using System;
 using QuaneRen.MP2003.Globals;
 using QuaneRen.Globals;
-using Spescialized = System.Collections.Specialized; 
-using Sdata = System.Data;
 
 using QuaneRen.MP2003.Documents.Gateways;
 using QuaneRen.MP2003.Documents.Services;
@@ -234,7 +232,7 @@ namespace QuaneRen.MP2003.Documents.Domain
                 }
                 catch (Exception e)
                 {
-                    Log.Write(e, (object)null);
+                    Log.Write(e, null);
                     throw;
                 }
             }
