@@ -13,7 +13,7 @@ using QuaneRen.Globals.Units;
 namespace QuaneRen.MP2003.Documents.Domain
 {
 	/// <summary>
-	/// Касова нар€дка
+	/// Касова нарядка
 	/// </summary>
 	public class CashOrder : Document
 	{
@@ -513,8 +513,8 @@ namespace QuaneRen.MP2003.Documents.Domain
 
 				CheckRequiredFieldsValue();
 
-				// дл€ старого документа - провер€ем - свободен ли документ
-				// дл€ нового - блокировка осуществл€етс€ при вставке записи в LOC_DOC (трригер) 
+				// для старого документа - проверяем - свободен ли документ
+				// для нового - блокировка осуществляется при вставке записи в LOC_DOC (трригер) 
 				if (GetGateway().HasDocument(this.DocID))
 				{
 					// A lock held by another user stops the save; a lock already held by the
@@ -580,7 +580,7 @@ namespace QuaneRen.MP2003.Documents.Domain
 				// example, five exported keys give HEADERQTY 5.
 				if (close)
 				{
-					// подготовим данные дл€ объÓединенной таблицы
+					// подготовим данные для объединенной таблицы
 					int systemID = Session.EnviromentSettings.SystemID;
 
 					foreach (DocumentDataSet.LOCALDOCHEADERRow headerRow in this.localDocHeader.Rows)
