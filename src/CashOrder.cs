@@ -42,9 +42,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			ClearChanged();
 		}
 
-        /// <summary>
-        /// @Reference CashOrder.ParentDocNumber
-        /// </summary>
 		public string ParentDocNumber
 		{
 			get
@@ -61,9 +58,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
 
-        /// <summary>
-        /// @Reference CashOrder.DocCurrencyName
-        /// </summary>
         public string DocCurrencyName
         {
             get
@@ -76,9 +70,6 @@ namespace QuaneRen.MP2003.Documents.Domain
             }
         }
 
-		/// <summary>
-		/// @Reference CashOrder.PaymentModeType
-		/// </summary>		
 		public PaymentModeType PaymentModeType
 		{
 			get
@@ -111,9 +102,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
 
-		/// <summary>
-		/// @Reference CashOrder.CashOrderNum
-		/// </summary>
 		public string CashOrderNum
 		{
 			get
@@ -144,9 +132,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
  
-		/// <summary>
-		/// @Reference CashOrder.TransactionPerson
-		/// </summary>
 		public string TransactionPerson
 		{
 			get
@@ -177,9 +162,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
 
-		/// <summary>
-		/// @Reference CashOrder.Attachment
-		/// </summary>
 		public string Attachment
 		{
 			get
@@ -210,9 +192,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
 
-		/// <summary>
-		/// @Reference CashOrder.LoroAccount
-		/// </summary>
 		public string LoroAccount
 		{
 			get
@@ -243,9 +222,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
 
-		/// <summary>
-		/// @Reference CashOrder.Company
-		/// </summary>
 		public virtual Company Company
 		{
 			get 
@@ -285,9 +261,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
 
-		/// <summary>
-		/// @Reference CashOrder.TaxGrp
-		/// </summary>
 		public virtual TaxGrp TaxGrp
 		{
 			get 
@@ -323,9 +296,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
 
-		/// <summary>
-		/// @Reference CashOrder.SumTotalVAT
-		/// </summary>
 		public Money SumTotalVAT
 		{
 			get
@@ -349,9 +319,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
 
-		/// <summary>
-		/// @Reference CashOrder.Save
-		/// </summary>
 		public override void Save()
 		{
 			try
@@ -373,9 +340,6 @@ namespace QuaneRen.MP2003.Documents.Domain
 			}
 		}
 
-		/// <summary>
-		/// @Reference CashOrder.Delete
-		/// </summary>
 		public override void Delete()
 		{
 			throw new Exception("The method or operation is not implemented.");
@@ -422,9 +386,6 @@ namespace QuaneRen.MP2003.Documents.Domain
             }
 		}
 		
-		/// <summary>
-		/// @Reference CashOrder.CheckRequiredFieldsValue
-		/// </summary>
 		public override void CheckRequiredFieldsValue()
 		{
 			base.CheckRequiredFieldsValue();
